@@ -1,0 +1,22 @@
+using Autodesk.Revit.DB;
+using brabedex.Mapping;
+
+namespace brabedex.Services.Mapper
+{
+    public enum MapperMethod
+    {
+        DirectShape,
+        Family
+    }
+
+    /// <summary>
+    /// All is the first member, so it is the default value.
+    /// </summary>
+    public enum GenerationDiscipline
+    {
+        All,
+        Spatial,
+        Structural,
+        Services
+    }
+}
