@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace brabedex.Logger
+namespace brabedex.Services.Logging
 {
     public class LoggerUtils
     {

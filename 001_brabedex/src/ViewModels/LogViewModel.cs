@@ -2,7 +2,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using NLog;
 using NLog.Targets;
-using brabedex.Logger;
+using brabedex.Services.Logging;
 using brabedex.Models.Logs;
 using Podium.Shared.Config;
 using Podium.Shared.Models;
@@ -92,7 +92,7 @@ public class LogViewModel : BaseViewModel
 
         // Rows come from the consolidated list, so the table can hold fewer rows than there are
         // logs.
-        var consolidatedLogs = brabedex.Logger.LoggerUtils.ConsolidateDuplicateLogMessage(logs);
+        var consolidatedLogs = LoggerUtils.ConsolidateDuplicateLogMessage(logs);
             
         foreach (var log in consolidatedLogs)
         {
@@ -173,7 +173,7 @@ public class LogViewModel : BaseViewModel
         if (openFileDialog.ShowDialog() == true)
         {
             SelectedFilePath = openFileDialog.FileName;
-            var logs = brabedex.Logger.LoggerUtils.LoadLogFile(SelectedFilePath);
+            var logs = LoggerUtils.LoadLogFile(SelectedFilePath);
             AllLogs = logs;
             Load(AllLogs);
         }

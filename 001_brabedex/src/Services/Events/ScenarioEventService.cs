@@ -14,6 +14,8 @@ using Podium.Shared.Services;
 
 namespace brabedex.Services.Events
 {
+    using Project = brabedex.Models.Project.Project;
+    using Scenario = brabedex.Models.Scenario.Scenario;
     public class ScenarioEventService
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();

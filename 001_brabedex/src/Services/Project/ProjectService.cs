@@ -2,6 +2,7 @@ using brabedex.Models.Project;
 using Newtonsoft.Json;
 using Podium.Shared.Services;
 using RestSharp;
+using DataFormat = RestSharp.DataFormat;
 using System;
 using System.Collections.Generic;
 using System.Net;

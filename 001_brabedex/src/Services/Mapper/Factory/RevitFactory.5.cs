@@ -313,7 +313,7 @@ namespace brabedex.Services.Mapper.Factory
                 RvtDocument.Application.OpenSharedParameterFile()
                 .Groups.Create(groupName).Definitions.Create(
                     new ExternalDefinitionCreationOptions(parameterName, parameterType)) as ExternalDefinition;
-            var binding = instance ? RvtDocument.Application.Create.NewInstanceBinding(catSet) : RvtDocument.Application.Create.NewTypeBinding(catSet);
+            Binding binding = instance ? RvtDocument.Application.Create.NewInstanceBinding(catSet) : RvtDocument.Application.Create.NewTypeBinding(catSet);
             // The bool returned by Insert is not checked. Callers find out about a missing binding
             // when LookupParameter returns null.
             RvtDocument.ParameterBindings.Insert(definition, binding, parameterGroup);
