@@ -1,5 +1,3 @@
-using static brabedex.Models.CubsModel.CubsObject.ElementFacet.MaterialFacet.Product;
-
 namespace brabedex
 {
     public static class Constants

@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using brabedex.Mapping;
 
 namespace brabedex.Services.Mapper
 {

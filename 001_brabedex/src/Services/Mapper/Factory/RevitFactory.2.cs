@@ -7,7 +7,6 @@ using Newtonsoft.Json.Linq;
 using NLog;
 using brabedex.Dtos;
 using brabedex.Models.CubsModel.CubsObject;
-using brabedex.Models.CubsModel.CubsObject.Geometry.BaseGeom;
 using brabedex.Models.CubsModel.CubsObject.Geometry.Primitives;
 using Transform = brabedex.Models.CubsModel.CubsObject.Geometry.Primitives.Transform;
 

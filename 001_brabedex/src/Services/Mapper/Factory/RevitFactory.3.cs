@@ -5,7 +5,6 @@ using brabedex.Dtos;
 using brabedex.Models.CubsModel.CubsObject;
 using brabedex.Models.CubsModel.CubsObject.Geometry;
 using brabedex.Models.CubsModel.CubsObject.Geometry.Primitives;
-using brabedex.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -15,7 +15,6 @@ using RevitTransform = Autodesk.Revit.DB.Transform;
 using CubsTransform = brabedex.Models.CubsModel.CubsObject.Geometry.Primitives.Transform;
 using CubsModelDto = brabedex.Dtos.CubsModel;
 using Autodesk.Revit.DB.Architecture;
-using brabedex.Common;
 using Color = Autodesk.Revit.DB.Color;
 
 namespace brabedex.Services.Mapper.Factory

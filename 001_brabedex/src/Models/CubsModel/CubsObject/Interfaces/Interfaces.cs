@@ -40,4 +40,11 @@ namespace brabedex.Models.CubsModel.CubsObject.Interfaces
     {
         IStyle Style { get; set; }
     }
+
+    /// <summary>
+    /// Marks the geometry values that TGeometry.Value can hold.
+    /// </summary>
+    public interface ICubsGeometry
+    {
+    }
 }
