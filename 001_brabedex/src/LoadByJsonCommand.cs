@@ -100,8 +100,8 @@ namespace brabedex
                     // A site-view model is passed as its own transform source, so it is placed
                     // using its own site data.
                     mapper.MapCubsToRevit(
-                        cubsModels: cubsModel,
-                        mappingDict: mappingDict,
+                        buildingModel: cubsModel,
+                        mappingConfigs: mappingDict,
                         cubsModel);
                 }
                 else
@@ -118,9 +118,9 @@ namespace brabedex
                             .Info("[LoadModelJson] Building JSON has a siteModelId and the site model was fetched. Applying normal building-view alignment.");
 
                         mapper.MapCubsToRevit(
-                            cubsModels: cubsModel,
-                            mappingDict: mappingDict,
-                            transformCubsModel: siteModel);
+                            buildingModel: cubsModel,
+                            mappingConfigs: mappingDict,
+                            siteModel: siteModel);
                     }
                     else
                     {

@@ -39,7 +39,7 @@ namespace brabedex.Utils
         /// <param name="tolerance">The double tolerance.</param>
         /// <returns>True if the difference between both doubles is smaller than the tolerance,
         /// false otherwise.</returns>
-        public static bool AlmostEqualTo(this double value1, double value2, double tolerance)
+        public static bool AlmostEqualTo(this double value1, double value2, double tolerance = 0.000001)
         {
             // The comparison is strict, so a difference exactly equal to the tolerance is not
             // almost equal.

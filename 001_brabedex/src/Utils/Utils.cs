@@ -180,7 +180,7 @@ namespace brabedex.Utils
         /// list. The first and last points are always kept, even when they coincide in a closed
         /// outline.
         /// </summary>
-        public static List<Vector3> RemoveCollinearPoints(List<Vector3> points, double tolerance)
+        public static List<Vector3> RemoveCollinearPoints(List<Vector3> points, double tolerance = 0.000001)
         {
             if (points == null || points.Count < 3)
                 return points == null ? new List<Vector3>() : new List<Vector3>(points);

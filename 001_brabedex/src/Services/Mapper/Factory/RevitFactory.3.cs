@@ -75,15 +75,15 @@ namespace brabedex.Services.Mapper.Factory
             var height = UnitUtils.ConvertToInternalUnits(depthM, UnitTypeId.Meters);
 
             // Transform used when converting the loop points
-            _tx = FindWorldTransform(cubsObject.Id);
+            var tx = FindWorldTransform(cubsObject.Id);
 
             // Geometry
-            var outerPtsLocal = ConvertPointsArrayToXYZ(outerJ);
+            var outerPtsLocal = ReadPoints(outerJ, tx);
 
             var loops = new List<CurveLoop>();
 
             // Outer loop first
-            var outerCl = CreateCurveLoopFromPoints(outerPtsLocal, isOuter: true);
+            var outerCl = XyzLoopToCurveLoop(outerPtsLocal, outer: true);
             // A degenerate outer loop means no element is made. Holes that fail their checks are
             // dropped without a warning.
             if (outerCl.NumberOfCurves() < 3) return null;
@@ -92,10 +92,10 @@ namespace brabedex.Services.Mapper.Factory
             // Then the holes
             foreach (var j in innerLoopsJ)
             {
-                var pts = ConvertPointsArrayToXYZ(j);
+                var pts = ReadPoints(j, tx);
                 if (pts.Count < 4) continue;
 
-                var cl = CreateCurveLoopFromPoints(pts, isOuter: false);
+                var cl = XyzLoopToCurveLoop(pts, outer: false);
                 if (cl.NumberOfCurves() >= 3) loops.Add(cl);
             }
 
@@ -149,7 +149,7 @@ namespace brabedex.Services.Mapper.Factory
             for (int i = 0; i < Pw.Count; i++)
                 Pw[i] = new Vector3(Pw[i].X, Pw[i].Y, minZw0);
 
-            var pts = Pw.Select(ToXYZ).ToList();
+            var pts = Pw.Select(ToRevitXyz).ToList();
             if (pts.Count < 4) return null;
 
             // ---- CurveLoop (XY)

@@ -471,7 +471,7 @@ namespace brabedex.Services.Mapper.Factory
                 string nature = cubsObject?.Nature ?? "";
 
                 // Only services equipment whose name mentions a chiller or "air cooled" is
-                // extruded in the negated direction. Everything else uses None.
+                // extruded in the negated direction (AllowShift). Everything else keeps PreserveVolume.
                 if (type.Equals("equipment", StringComparison.OrdinalIgnoreCase)
                     && nature.Equals("services", StringComparison.OrdinalIgnoreCase))
                 {
@@ -482,8 +482,8 @@ namespace brabedex.Services.Mapper.Factory
                     }
                 }
                 CubsGeometryToRevit.CurrentExtrusionFlipPolicy.Value = flip
-                    ? CubsGeometryToRevit.ExtrusionFlipPolicy.Negate
-                    : CubsGeometryToRevit.ExtrusionFlipPolicy.None;
+                    ? CubsGeometryToRevit.ExtrusionFlipPolicy.AllowShift
+                    : CubsGeometryToRevit.ExtrusionFlipPolicy.PreserveVolume;
 
                 return CubsGeometryToRevit.ToRevit(g, cumulativeTransform, plane, material, g.Unit);
             }

@@ -255,7 +255,7 @@ namespace brabedex.Services.Mapper.Factory
             return list;
         }
 
-        internal static CurveLoop BuildCleanCurveLoop(List<XYZ> pts, bool outer)
+        internal static CurveLoop XyzLoopToCurveLoop(List<XYZ> pts, bool outer)
         {
             // A closed triangle needs four points, so any shorter input yields an empty loop
             // rather than an exception.
@@ -277,7 +277,7 @@ namespace brabedex.Services.Mapper.Factory
 
         internal static XYZ ToRevitXyz(Vector3 v) => new XYZ(UnitUtils.ConvertToInternalUnits(v.X, UnitTypeId.Meters), UnitUtils.ConvertToInternalUnits(v.Y, UnitTypeId.Meters), UnitUtils.ConvertToInternalUnits(v.Z, UnitTypeId.Meters));
 
-        private static XYZ TransformToRevit(double x, double y, double z, Transform txCopy)
+        private static XYZ ApplyChainTransform(double x, double y, double z, ref Transform txCopy)
         {
             var p = new Vector3((float)x, (float)y, (float)z);
             var m = txCopy.TransformPoint(p);

@@ -409,7 +409,7 @@ public partial class RevitFactory
         }
 
         // Convert to XYZ in Revit feet
-        var worldXyzs = pzCopy.Select(CubsGeometryToRevit.ToRevit).ToList();
+        var worldXyzs = pzCopy.Select(p => CubsGeometryToRevit.ToRevit(p)).ToList();
 
         // Build closed loop at the base z
         var curveLoop = new CurveLoop();

@@ -449,7 +449,7 @@ namespace brabedex.Services.Mapper.Factory
                 ds.SetShape(new List<GeometryObject> { solid });
 
                 // Color the plan (fill patterns aren’t needed for the plan)
-                ApplyFillOverrideInView(planView, ds.Id, style, solidFill: false);
+                ApplyFillOverrideInView(planView, ds.Id, style, thickOutline: false);
                 return ds;
             }
             catch (Exception ex)
