@@ -106,8 +106,8 @@ namespace Autodesk.Revit.DB
 
         /// <summary>
         /// Disjoint with null results, or the meeting points: one for a crossing, the ends of the
-        /// shared piece for collinear lines. Curves other than two lines are met through their
-        /// tessellations.
+        /// shared piece for collinear lines. Lines with lines or arcs are met exactly, two arcs
+        /// through their tessellations.
         /// </summary>
         public SetComparisonResult Intersect(Curve other, out IntersectionResultArray results)
         {
@@ -118,6 +118,14 @@ namespace Autodesk.Revit.DB
                 if (kind == SetComparisonResult.Disjoint) return kind;
                 results = new IntersectionResultArray(pts);
                 return kind;
+            }
+
+            if ((this is Line || other is Line) && (this is Arc || other is Arc))
+            {
+                var pts = this is Line l ? ((Arc)other).MeetLine(l) : ((Arc)this).MeetLine((Line)other);
+                if (pts.Count == 0) return SetComparisonResult.Disjoint;
+                results = new IntersectionResultArray(pts);
+                return SetComparisonResult.Overlap;
             }
 
             var found = new List<XYZ>();
@@ -271,6 +279,49 @@ namespace Autodesk.Revit.DB
         {
             var n = Math.Max(2, (int)Math.Ceiling((_end - _start) / (Math.PI / 180)));
             return Enumerable.Range(0, n + 1).Select(i => Evaluate((double)i / n, true)).ToList();
+        }
+
+        /// <summary>Points where a line meets this arc, by the line-circle equation.</summary>
+        internal List<XYZ> MeetLine(Line line)
+        {
+            const double tol = GeometryTolerance.Vertex;
+            var p0 = line.GetEndPoint(0);
+            var u = line.Direction;
+            var n = _xAxis.CrossProduct(_yAxis);
+            var candidates = new List<double>();
+            var un = u.DotProduct(n);
+            var hn = (p0 - _center).DotProduct(n);
+            if (Math.Abs(un) > 1e-12)
+            {
+                candidates.Add(-hn / un);
+            }
+            else if (Math.Abs(hn) <= tol)
+            {
+                // In the arc's plane: |p0 + u s - c| = r.
+                var w = p0 - _center;
+                var b = u.DotProduct(w);
+                var disc = b * b - (w.DotProduct(w) - _radius * _radius);
+                if (disc >= 0)
+                {
+                    candidates.Add(-b - Math.Sqrt(disc));
+                    if (disc > 0) candidates.Add(-b + Math.Sqrt(disc));
+                }
+            }
+
+            var found = new List<XYZ>();
+            foreach (var s in candidates)
+            {
+                if (s < -tol || s > line.Length + tol) continue;
+                var p = p0 + u * s;
+                var d = p - _center;
+                if (Math.Abs(d.GetLength() - _radius) > tol) continue;
+                var angle = Math.Atan2(d.DotProduct(_yAxis), d.DotProduct(_xAxis));
+                while (angle < _start - 1e-9) angle += 2 * Math.PI;
+                while (angle > _end + 1e-9 && angle - 2 * Math.PI >= _start - 1e-9) angle -= 2 * Math.PI;
+                if (angle * _radius < _start * _radius - tol || angle * _radius > _end * _radius + tol) continue;
+                if (!found.Any(f => f.IsAlmostEqualTo(p, tol))) found.Add(p);
+            }
+            return found;
         }
 
         internal override XYZ AreaMoment() =>
