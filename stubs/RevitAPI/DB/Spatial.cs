@@ -1,0 +1,124 @@
+// Stand-in for Revit's API (Autodesk.Revit.DB.Architecture / .Mechanical), written from the
+// add-in's callers: rooms and spaces with their tags; plus the namespaces the add-in imports without
+// using a type from them.
+using System.Collections.Generic;
+
+namespace Autodesk.Revit.DB
+{
+    public class SpatialElement : Element
+    {
+        private readonly string _initialName;
+        private readonly string _number;
+
+        internal SpatialElement(Document document, Level level, UV point, BuiltInCategory category, string name, string number) : base(document)
+        {
+            LevelId = level.Id;
+            Location = new XYZ(point.U, point.V, level.Elevation);
+            Category = document.Settings.Categories.get_Item(category);
+            _initialName = name;
+            _number = number;
+        }
+
+        /// <summary>Stand-in for the element's LocationPoint: where it was placed.</summary>
+        public XYZ Location { get; }
+
+        public Level Level => Document.GetElement(LevelId) as Level;
+
+        public override string Name
+        {
+            get => get_Parameter(BuiltInParameter.ROOM_NAME)?.AsString() ?? _initialName;
+            set => get_Parameter(BuiltInParameter.ROOM_NAME).Set(value ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException("value"));
+        }
+
+        public string Number
+        {
+            get => get_Parameter(BuiltInParameter.ROOM_NUMBER).AsString();
+            set => get_Parameter(BuiltInParameter.ROOM_NUMBER).Set(value);
+        }
+
+        internal override void OnAdded()
+        {
+            base.OnAdded();
+            AddBuiltIn(BuiltInParameter.ROOM_NAME, StorageType.String, false, _initialName);
+            AddBuiltIn(BuiltInParameter.ROOM_NUMBER, StorageType.String, false, _number);
+            AddBuiltIn(BuiltInParameter.ROOM_LEVEL_ID, StorageType.ElementId, true, LevelId);
+        }
+    }
+
+    public class SpatialElementTag : Element
+    {
+        internal SpatialElementTag(Document document, ElementId taggedId, ElementId viewId, UV point, FamilySymbol type, BuiltInCategory category) : base(document)
+        {
+            TaggedLocalElementId = taggedId;
+            OwnerViewId = viewId;
+            TagHeadPosition = new XYZ(point.U, point.V, 0);
+            TypeId = type.Id;
+            Category = document.Settings.Categories.get_Item(category);
+            Name = type.Name;
+        }
+
+        public ElementId TaggedLocalElementId { get; }
+        public XYZ TagHeadPosition { get; }
+
+        internal override bool DependsOn(ISet<ElementId> deleted) => base.DependsOn(deleted) || deleted.Contains(TaggedLocalElementId);
+    }
+}
+
+namespace Autodesk.Revit.DB.Architecture
+{
+    public class Room : SpatialElement
+    {
+        internal Room(Document document, Level level, UV point, string number)
+            : base(document, level, point, BuiltInCategory.OST_Rooms, "Room", number) { }
+
+        public double UnboundedHeight => get_Parameter(BuiltInParameter.ROOM_HEIGHT).AsDouble();
+
+        internal override void OnAdded()
+        {
+            base.OnAdded();
+            // Revit's default limit offset: 8'.
+            AddBuiltIn(BuiltInParameter.ROOM_HEIGHT, StorageType.Double, false, 8.0);
+        }
+    }
+
+    public class RoomTag : SpatialElementTag
+    {
+        internal RoomTag(Document document, Room room, ElementId viewId, UV point, FamilySymbol type)
+            : base(document, room.Id, viewId, point, type, BuiltInCategory.OST_RoomTags) { }
+
+        public Room Room => Document.GetElement(TaggedLocalElementId) as Room;
+    }
+}
+
+namespace Autodesk.Revit.DB.Mechanical
+{
+    public class Space : SpatialElement
+    {
+        internal Space(Document document, Level level, UV point, string number)
+            : base(document, level, point, BuiltInCategory.OST_MEPSpaces, "Space", number) { }
+    }
+
+    public class SpaceTag : SpatialElementTag
+    {
+        internal SpaceTag(Document document, Space space, ElementId viewId, UV point, FamilySymbol type)
+            : base(document, space.Id, viewId, point, type, BuiltInCategory.OST_MEPSpaceTags) { }
+
+        public Space Space => Document.GetElement(TaggedLocalElementId) as Space;
+    }
+}
+
+// Namespaces the add-in imports but uses no type of: a placeholder keeps each one in existence.
+namespace Autodesk.Revit.DB.Structure
+{
+    internal static class NamespacePlaceholder { }
+}
+
+namespace Autodesk.Revit.DB.Structure.StructuralSections
+{
+    internal static class NamespacePlaceholder { }
+}
+
+namespace Autodesk.Revit.DB.Electrical
+{
+    internal static class NamespacePlaceholder { }
+}

@@ -1,0 +1,272 @@
+// Stand-in for Revit's API (Autodesk.Revit.DB), written from the add-in's callers: views (plans,
+// 3D views, their family types and view range), per-view graphic overrides and colours.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+    public enum ViewFamily
+    {
+        Invalid,
+        ThreeDimensional,
+        Drafting,
+        Section,
+        Elevation,
+        Legend,
+        StructuralPlan,
+        FloorPlan,
+        AreaPlan,
+        CeilingPlan,
+    }
+
+    public enum ViewType
+    {
+        Undefined,
+        FloorPlan,
+        EngineeringPlan,
+        AreaPlan,
+        CeilingPlan,
+        Elevation,
+        Section,
+        ThreeD,
+        DraftingView,
+        Legend,
+    }
+
+    public class ViewFamilyType : ElementType
+    {
+        internal ViewFamilyType(Document document, string name, ViewFamily viewFamily) : base(document)
+        {
+            Name = name;
+            ViewFamily = viewFamily;
+        }
+
+        public ViewFamily ViewFamily { get; }
+
+        public override string FamilyName => ViewFamily switch
+        {
+            ViewFamily.FloorPlan => "Floor Plan",
+            ViewFamily.CeilingPlan => "Ceiling Plan",
+            ViewFamily.ThreeDimensional => "3D View",
+            _ => ViewFamily.ToString(),
+        };
+    }
+
+    public class View : Element
+    {
+        private readonly HashSet<ElementId> _hiddenCategories = new();
+        private readonly Dictionary<ElementId, OverrideGraphicSettings> _overrides = new();
+        private readonly Dictionary<ElementId, ElementId> _colorFillSchemes = new();
+
+        internal View(Document document, string name, ViewType viewType, ElementId typeId, ElementId levelId) : base(document)
+        {
+            Name = name;
+            ViewType = viewType;
+            TypeId = typeId;
+            LevelId = levelId;
+            Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_Views);
+        }
+
+        public ViewType ViewType { get; }
+        public bool IsTemplate { get; internal set; }
+        public ElementId ViewTemplateId { get; set; } = ElementId.InvalidElementId;
+        public bool AreAnnotationCategoriesHidden { get; set; }
+        public Level GenLevel => Document.GetElement(LevelId) as Level;
+
+        public bool CanCategoryBeHidden(ElementId categoryId) => Document.Settings.Categories.Find(categoryId) != null;
+
+        public bool GetCategoryHidden(ElementId categoryId) => _hiddenCategories.Contains(categoryId);
+
+        public void SetCategoryHidden(ElementId categoryId, bool hide)
+        {
+            if (!CanCategoryBeHidden(categoryId))
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The category cannot be hidden in this view.");
+            if (hide) _hiddenCategories.Add(categoryId);
+            else _hiddenCategories.Remove(categoryId);
+        }
+
+        public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings overrideGraphicSettings)
+        {
+            if (Document.GetElement(elementId) == null)
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The element is not in the document.");
+            _overrides[elementId] = overrideGraphicSettings?.Copy() ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException("overrideGraphicSettings");
+        }
+
+        public OverrideGraphicSettings GetElementOverrides(ElementId elementId) =>
+            _overrides.TryGetValue(elementId, out var o) ? o.Copy() : new OverrideGraphicSettings();
+
+        public void SetColorFillSchemeId(ElementId categoryId, ElementId schemeId)
+        {
+            if (Document.GetElement(schemeId) is not ColorFillScheme scheme || scheme.CategoryId != categoryId)
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The scheme is not a colour fill scheme of that category.");
+            _colorFillSchemes[categoryId] = schemeId;
+        }
+
+        public ElementId GetColorFillSchemeId(ElementId categoryId) =>
+            _colorFillSchemes.TryGetValue(categoryId, out var id) ? id : ElementId.InvalidElementId;
+    }
+
+    public class ViewPlan : View
+    {
+        private PlanViewRange _viewRange;
+
+        private ViewPlan(Document document, string name, ViewType viewType, ElementId typeId, Level level)
+            : base(document, name, viewType, typeId, level.Id)
+        {
+            _viewRange = new PlanViewRange(level.Id);
+        }
+
+        public PlanViewRange GetViewRange() => _viewRange.Copy();
+
+        public void SetViewRange(PlanViewRange viewRange) =>
+            _viewRange = viewRange?.Copy() ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException("viewRange");
+
+        /// <summary>Makes a plan of the level, named after it (with " (n)" when that name is taken).</summary>
+        public static ViewPlan Create(Document document, ElementId viewFamilyTypeId, ElementId levelId)
+        {
+            if (document.GetElement(viewFamilyTypeId) is not ViewFamilyType type)
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The element is not a view family type.");
+            ViewType viewType = type.ViewFamily switch
+            {
+                ViewFamily.FloorPlan => ViewType.FloorPlan,
+                ViewFamily.CeilingPlan => ViewType.CeilingPlan,
+                ViewFamily.StructuralPlan => ViewType.EngineeringPlan,
+                ViewFamily.AreaPlan => ViewType.AreaPlan,
+                _ => throw new Autodesk.Revit.Exceptions.ArgumentException("The view family type is not a plan type."),
+            };
+            if (document.GetElement(levelId) is not Level level)
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The element is not a level.");
+            var taken = new HashSet<string>(new FilteredElementCollector(document).OfClass(typeof(ViewPlan))
+                .Cast<ViewPlan>().Where(v => v.ViewType == viewType).Select(v => v.Name));
+            string name = level.Name;
+            for (int n = 1; taken.Contains(name); n++) name = $"{level.Name} ({n})";
+            return document.AddElement(new ViewPlan(document, name, viewType, viewFamilyTypeId, level));
+        }
+
+        internal override void OnAdded()
+        {
+            base.OnAdded();
+            AddBuiltIn(BuiltInParameter.PLAN_APPLICABLE_COLOR_SCHEME_LEGEND_SWITCH, StorageType.Integer, false, 1);
+        }
+    }
+
+    public class View3D : View
+    {
+        private View3D(Document document, string name, ElementId typeId)
+            : base(document, name, ViewType.ThreeD, typeId, ElementId.InvalidElementId) { }
+
+        public bool IsPerspective => false;
+
+        /// <summary>Makes an isometric view named after the next free "3D View n".</summary>
+        public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId)
+        {
+            if (document.GetElement(viewFamilyTypeId) is not ViewFamilyType { ViewFamily: ViewFamily.ThreeDimensional })
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The element is not a 3D view family type.");
+            var taken = new HashSet<string>(new FilteredElementCollector(document).OfClass(typeof(View)).Select(v => v.Name));
+            int n = 1;
+            while (taken.Contains("3D View " + n)) n++;
+            return document.AddElement(new View3D(document, "3D View " + n, viewFamilyTypeId));
+        }
+    }
+
+    public enum PlanViewPlane
+    {
+        TopClipPlane,
+        CutPlane,
+        BottomClipPlane,
+        UnderlayBottom,
+        ViewDepthPlane,
+    }
+
+    public class PlanViewRange : IDisposable
+    {
+        private readonly Dictionary<PlanViewPlane, double> _offsets = new();
+        private readonly Dictionary<PlanViewPlane, ElementId> _levels = new();
+
+        internal PlanViewRange(ElementId levelId)
+        {
+            // Revit's default range: top 7'6", cut plane 4'0", bottom and view depth at the level.
+            _offsets[PlanViewPlane.TopClipPlane] = 7.5;
+            _offsets[PlanViewPlane.CutPlane] = 4.0;
+            _offsets[PlanViewPlane.BottomClipPlane] = 0.0;
+            _offsets[PlanViewPlane.ViewDepthPlane] = 0.0;
+            _offsets[PlanViewPlane.UnderlayBottom] = 0.0;
+            foreach (var plane in _offsets.Keys.ToList()) _levels[plane] = levelId;
+        }
+
+        private PlanViewRange(PlanViewRange other)
+        {
+            _offsets = new Dictionary<PlanViewPlane, double>(other._offsets);
+            _levels = new Dictionary<PlanViewPlane, ElementId>(other._levels);
+        }
+
+        internal PlanViewRange Copy() => new PlanViewRange(this);
+
+        public double GetOffset(PlanViewPlane plane) => _offsets[plane];
+        public void SetOffset(PlanViewPlane plane, double offset) => _offsets[plane] = offset;
+        public ElementId GetLevelId(PlanViewPlane plane) => _levels[plane];
+        public void SetLevelId(PlanViewPlane plane, ElementId levelId) => _levels[plane] = levelId;
+
+        public void Dispose() { }
+    }
+
+    public class OverrideGraphicSettings : IDisposable
+    {
+        public Color ProjectionLineColor { get; private set; } = Color.InvalidColorValue;
+        public Color CutLineColor { get; private set; } = Color.InvalidColorValue;
+        public int ProjectionLineWeight { get; private set; } = -1;
+        public int CutLineWeight { get; private set; } = -1;
+        public ElementId SurfaceForegroundPatternId { get; private set; } = ElementId.InvalidElementId;
+        public Color SurfaceForegroundPatternColor { get; private set; } = Color.InvalidColorValue;
+        public int Transparency { get; private set; }
+
+        public OverrideGraphicSettings SetProjectionLineColor(Color color) { ProjectionLineColor = color; return this; }
+        public OverrideGraphicSettings SetCutLineColor(Color color) { CutLineColor = color; return this; }
+        public OverrideGraphicSettings SetProjectionLineWeight(int weight) { ProjectionLineWeight = CheckWeight(weight); return this; }
+        public OverrideGraphicSettings SetCutLineWeight(int weight) { CutLineWeight = CheckWeight(weight); return this; }
+        public OverrideGraphicSettings SetSurfaceForegroundPatternId(ElementId id) { SurfaceForegroundPatternId = id; return this; }
+        public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color color) { SurfaceForegroundPatternColor = color; return this; }
+
+        public OverrideGraphicSettings SetSurfaceTransparency(int transparency)
+        {
+            if (transparency < 0 || transparency > 100)
+                throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("The transparency must be between 0 and 100.");
+            Transparency = transparency;
+            return this;
+        }
+
+        internal OverrideGraphicSettings Copy() => (OverrideGraphicSettings)MemberwiseClone();
+
+        private static int CheckWeight(int weight) =>
+            weight is >= 1 and <= 16 ? weight : throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("The line weight must be between 1 and 16.");
+
+        public void Dispose() { }
+    }
+
+    public class Color : IDisposable
+    {
+        private readonly bool _valid;
+
+        public Color(byte red, byte green, byte blue)
+        {
+            Red = red;
+            Green = green;
+            Blue = blue;
+            _valid = true;
+        }
+
+        private Color() { }
+
+        public static Color InvalidColorValue => new Color();
+
+        public byte Red { get; }
+        public byte Green { get; }
+        public byte Blue { get; }
+        public bool IsValid => _valid;
+
+        public override string ToString() => _valid ? $"({Red}, {Green}, {Blue})" : "(invalid)";
+
+        public void Dispose() { }
+    }
+}
