@@ -34,6 +34,15 @@ namespace Autodesk.Revit.DB
 
         internal ElementId TypeId { get; set; } = ElementId.InvalidElementId;
 
+        /// <summary>Names that Revit keeps unique among like elements (levels, views of a type, materials).</summary>
+        private protected void SetUniqueName(string value, Func<Element, bool> isPeer)
+        {
+            if (value == null) throw new Autodesk.Revit.Exceptions.ArgumentNullException("value");
+            if (Id != ElementId.InvalidElementId && Document.AllElements.Any(e => e != this && isPeer(e) && e.Name == value))
+                throw new Autodesk.Revit.Exceptions.ArgumentException("Name must be unique.");
+            _name = value;
+        }
+
         public ElementId GetTypeId() => TypeId;
 
         public ElementId ChangeTypeId(ElementId typeId)

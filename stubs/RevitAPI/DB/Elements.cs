@@ -85,6 +85,12 @@ namespace Autodesk.Revit.DB
 
         public double ProjectElevation => Elevation;
 
+        public override string Name
+        {
+            get => base.Name;
+            set => SetUniqueName(value, e => e is Level);
+        }
+
         /// <summary>Makes a level named after the next free "Level n", as Revit does.</summary>
         public static Level Create(Document document, double elevation)
         {
@@ -168,6 +174,12 @@ namespace Autodesk.Revit.DB
         {
             Name = name;
             Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_Materials);
+        }
+
+        public override string Name
+        {
+            get => base.Name;
+            set => SetUniqueName(value, e => e is Material);
         }
 
         public Color Color { get; set; } = new Color(127, 127, 127);

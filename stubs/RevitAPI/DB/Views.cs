@@ -69,6 +69,13 @@ namespace Autodesk.Revit.DB
         }
 
         public ViewType ViewType { get; }
+
+        public override string Name
+        {
+            get => base.Name;
+            set => SetUniqueName(value, e => e is View v && v.ViewType == ViewType);
+        }
+
         public bool IsTemplate { get; internal set; }
         public ElementId ViewTemplateId { get; set; } = ElementId.InvalidElementId;
         public bool AreAnnotationCategoriesHidden { get; set; }
