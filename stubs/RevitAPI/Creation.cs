@@ -1,11 +1,12 @@
 // Stand-in for Revit's API (Autodesk.Revit.Creation), written from the add-in's callers: the
-// document's factory for rooms, spaces, tags and boundary lines, and the application's factory for
-// category sets and parameter bindings.
+// document's factory for rooms, spaces, tags, boundary lines and family instances, and the
+// application's factory for category sets and parameter bindings.
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.Mechanical;
+using Autodesk.Revit.DB.Structure;
 
 namespace Autodesk.Revit.Creation
 {
@@ -61,6 +62,35 @@ namespace Autodesk.Revit.Creation
             foreach (Curve curve in curves)
                 result.Append(_document.AddElement(new ModelCurve(_document, curve, sketchPlane, BuiltInCategory.OST_RoomSeparationLines)));
             return result;
+        }
+
+        /// <summary>A beam, brace or column along the curve (a column's curve runs from its base up).</summary>
+        public FamilyInstance NewFamilyInstance(Curve curve, FamilySymbol symbol, Level level, StructuralType structuralType)
+        {
+            if (curve == null) throw new Autodesk.Revit.Exceptions.ArgumentNullException("curve");
+            if (structuralType != StructuralType.Beam && structuralType != StructuralType.Brace && structuralType != StructuralType.Column)
+                throw new Autodesk.Revit.Exceptions.ArgumentException("Only beams, braces and columns are placed along a curve.");
+            if (curve.Length < GeometryTolerance.ShortCurve)
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The curve is too short.");
+            CheckSymbol(symbol);
+            CheckLevel(level);
+            return _document.AddElement(new FamilyInstance(_document, symbol, level, new LocationCurve(curve), structuralType));
+        }
+
+        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Level level, StructuralType structuralType)
+        {
+            if (location == null) throw new Autodesk.Revit.Exceptions.ArgumentNullException("location");
+            CheckSymbol(symbol);
+            CheckLevel(level);
+            return _document.AddElement(new FamilyInstance(_document, symbol, level, new LocationPoint(location), structuralType));
+        }
+
+        private void CheckSymbol(FamilySymbol symbol)
+        {
+            if (symbol == null || _document.GetElement(symbol.Id) != symbol)
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The symbol is not in the document.");
+            if (!symbol.IsActive)
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The symbol is not active.");
         }
 
         private void CheckLevel(Level level)

@@ -40,6 +40,8 @@ namespace Autodesk.Revit.DB
         OST_Levels,
         OST_Views,
         OST_Materials,
+        OST_PipingSystem,
+        OST_DuctSystem,
     }
 
     public enum BuiltInParameter : long
@@ -54,6 +56,17 @@ namespace Autodesk.Revit.DB
         LEVEL_ELEV,
         PLAN_APPLICABLE_COLOR_SCHEME_LEGEND_SWITCH,
         STRUCTURAL_MATERIAL_PARAM,
+        STRUCTURAL_BEND_DIR_ANGLE,
+        WALL_BASE_OFFSET,
+        WALL_USER_HEIGHT_PARAM,
+        FLOOR_HEIGHTABOVELEVEL_PARAM,
+        RBS_PIPE_DIAMETER_PARAM,
+        RBS_CURVE_WIDTH_PARAM,
+        RBS_CURVE_HEIGHT_PARAM,
+        RBS_CABLETRAY_WIDTH_PARAM,
+        RBS_CABLETRAY_HEIGHT_PARAM,
+        RBS_PIPING_SYSTEM_TYPE_PARAM,
+        RBS_DUCT_SYSTEM_TYPE_PARAM,
     }
 
     public enum MEPSystemClassification
@@ -99,6 +112,8 @@ namespace Autodesk.Revit.DB
             (BuiltInCategory.OST_PipeCurves, "Pipes", CategoryType.Model, true, true),
             (BuiltInCategory.OST_DuctCurves, "Ducts", CategoryType.Model, true, true),
             (BuiltInCategory.OST_CableTray, "Cable Trays", CategoryType.Model, true, true),
+            (BuiltInCategory.OST_PipingSystem, "Piping Systems", CategoryType.Model, true, false),
+            (BuiltInCategory.OST_DuctSystem, "Duct Systems", CategoryType.Model, true, false),
             (BuiltInCategory.OST_MechanicalEquipment, "Mechanical Equipment", CategoryType.Model, true, true),
             (BuiltInCategory.OST_RoomTags, "Room Tags", CategoryType.Annotation, false, false),
             (BuiltInCategory.OST_MEPSpaceTags, "Space Tags", CategoryType.Annotation, false, false),
@@ -123,6 +138,17 @@ namespace Autodesk.Revit.DB
             [BuiltInParameter.LEVEL_ELEV] = "Elevation",
             [BuiltInParameter.PLAN_APPLICABLE_COLOR_SCHEME_LEGEND_SWITCH] = "Color Scheme Legend",
             [BuiltInParameter.STRUCTURAL_MATERIAL_PARAM] = "Structural Material",
+            [BuiltInParameter.STRUCTURAL_BEND_DIR_ANGLE] = "Cross-Section Rotation",
+            [BuiltInParameter.WALL_BASE_OFFSET] = "Base Offset",
+            [BuiltInParameter.WALL_USER_HEIGHT_PARAM] = "Unconnected Height",
+            [BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM] = "Height Offset From Level",
+            [BuiltInParameter.RBS_PIPE_DIAMETER_PARAM] = "Diameter",
+            [BuiltInParameter.RBS_CURVE_WIDTH_PARAM] = "Width",
+            [BuiltInParameter.RBS_CURVE_HEIGHT_PARAM] = "Height",
+            [BuiltInParameter.RBS_CABLETRAY_WIDTH_PARAM] = "Width",
+            [BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM] = "Height",
+            [BuiltInParameter.RBS_PIPING_SYSTEM_TYPE_PARAM] = "System Type",
+            [BuiltInParameter.RBS_DUCT_SYSTEM_TYPE_PARAM] = "System Type",
         };
 
         internal static string Label(BuiltInParameter p) => Labels.TryGetValue(p, out var l) ? l : p.ToString();

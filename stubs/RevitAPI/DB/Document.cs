@@ -1,11 +1,15 @@
 // Stand-in for Revit's API (Autodesk.Revit.DB), written from the add-in's callers: an in-memory
 // project document that starts as Revit's default template would (levels and their plans, view
-// family types, a solid fill pattern, default material and types), with its categories.
+// family types, a solid fill pattern, default material and types, MEP types and systems), with its
+// categories.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Autodesk.Revit.DB.Electrical;
+using Autodesk.Revit.DB.Mechanical;
+using Autodesk.Revit.DB.Plumbing;
 
 namespace Autodesk.Revit.DB
 {
@@ -70,14 +74,27 @@ namespace Autodesk.Revit.DB
         /// <summary>Nothing to recompute in the stand-in.</summary>
         public void Regenerate() { }
 
-        /// <summary>The stand-in cannot read family files: a family is made from the file's name, with one type of that name.</summary>
+        /// <summary>
+        /// The stand-in cannot read family files: a family is made from the file's name, with one type of that
+        /// name. A placeholder file may name, as "key=value" lines, the family's category ("category=OST_...",
+        /// Generic Models otherwise) and its type's length parameters ("parameters=d,bf").
+        /// </summary>
         public bool LoadFamily(string filename)
         {
             if (string.IsNullOrEmpty(filename) || !File.Exists(filename)) return false;
             string name = Path.GetFileNameWithoutExtension(filename);
             if (new FilteredElementCollector(this).OfClass(typeof(Family)).Any(f => f.Name == name)) return false;
-            var family = AddElement(new Family(this, name, Settings.Categories.get_Item(BuiltInCategory.OST_GenericModel)));
-            AddElement(new FamilySymbol(this, family, name, false));
+            var entries = File.ReadAllLines(filename).Select(l => l.Split('=', 2)).Where(kv => kv.Length == 2)
+                .ToDictionary(kv => kv[0].Trim(), kv => kv[1].Trim());
+            var category = entries.TryGetValue("category", out var c) && Enum.TryParse(c, out BuiltInCategory bic)
+                ? bic : BuiltInCategory.OST_GenericModel;
+            var family = AddElement(new Family(this, name, Settings.Categories.get_Item(category)));
+            var symbol = AddElement(new FamilySymbol(this, family, name, false));
+            if (entries.TryGetValue("parameters", out var parameters))
+            {
+                foreach (var p in parameters.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                    symbol.AddFamilyParameter(p, StorageType.Double, 0.0);
+            }
             return true;
         }
 
@@ -139,7 +156,19 @@ namespace Autodesk.Revit.DB
             AddElement(Material.Make(this, "Default"));
             AddElement(new TextNoteType(this, "2.5mm Arial"));
             AddElement(new FilledRegionType(this, "Solid Black") { ForegroundPatternId = solid.Id });
-            AddElement(new FloorType(this, "Generic 150mm"));
+            AddElement(new FloorType(this, "Generic 150mm", 150 / 304.8));
+            AddElement(new WallType(this, "Generic - 200mm", 200 / 304.8));
+            AddElement(new PipeType(this, "Standard"));
+            AddElement(new PipingSystemType(this, "Hydronic Supply", MEPSystemClassification.SupplyHydronic));
+            AddElement(new PipingSystemType(this, "Hydronic Return", MEPSystemClassification.ReturnHydronic));
+            AddElement(new PipingSystemType(this, "Domestic Cold Water", MEPSystemClassification.DomesticColdWater));
+            AddElement(new PipingSystemType(this, "Sanitary", MEPSystemClassification.Sanitary));
+            AddElement(new PipingSystemType(this, "Vent", MEPSystemClassification.Vent));
+            AddElement(new DuctType(this, "Radius Elbows / Taps"));
+            AddElement(new MechanicalSystemType(this, "Supply Air", MEPSystemClassification.SupplyAir));
+            AddElement(new MechanicalSystemType(this, "Return Air", MEPSystemClassification.ReturnAir));
+            AddElement(new MechanicalSystemType(this, "Exhaust Air", MEPSystemClassification.ExhaustAir));
+            AddElement(new CableTrayType(this, "Default"));
 
             var roomTag = AddElement(new Family(this, "Room Tag", categories.get_Item(BuiltInCategory.OST_RoomTags)));
             AddElement(new FamilySymbol(this, roomTag, "Room Tag", true));

@@ -141,10 +141,15 @@ namespace Autodesk.Revit.DB
             _builtIns = new List<Parameter>();
             _bound = new Dictionary<Definition, Parameter>();
             foreach (var p in source._builtIns)
-            {
-                var id = ((InternalDefinition)p.Definition).BuiltInParameter;
-                AddBuiltIn(id, p.StorageType, p.IsReadOnly, p.RawValue);
-            }
+                _builtIns.Add(new Parameter(this, p.Definition, p.StorageType, p.IsReadOnly, p.RawValue));
+        }
+
+        /// <summary>A parameter that the element's family defines (a family type's dimensions).</summary>
+        internal Parameter AddFamilyParameter(string name, StorageType storage, object value = null)
+        {
+            var p = new Parameter(this, new InternalDefinition(name, storage), storage, false, value);
+            _builtIns.Add(p);
+            return p;
         }
 
         internal Element CloneElement() => (Element)MemberwiseClone();
@@ -205,14 +210,30 @@ namespace Autodesk.Revit.DB
 
     public class FamilyInstance : Element
     {
-        internal FamilyInstance(Document document, FamilySymbol symbol) : base(document)
+        internal FamilyInstance(Document document, FamilySymbol symbol, Level level, Location location, Autodesk.Revit.DB.Structure.StructuralType structuralType) : base(document)
         {
             TypeId = symbol.Id;
             Category = symbol.Category;
             Name = symbol.Name;
+            LevelId = level.Id;
+            Location = location;
+            StructuralType = structuralType;
         }
 
         public FamilySymbol Symbol => Document.GetElement(TypeId) as FamilySymbol;
+        public Location Location { get; }
+        public Autodesk.Revit.DB.Structure.StructuralType StructuralType { get; }
+
+        /// <summary>Structural members carry their structural material; framing also its cross-section rotation.</summary>
+        internal override void OnAdded()
+        {
+            base.OnAdded();
+            var c = Category?.BuiltInCategory;
+            if (c == BuiltInCategory.OST_StructuralFraming || c == BuiltInCategory.OST_StructuralColumns || c == BuiltInCategory.OST_StructuralFoundation)
+                AddBuiltIn(BuiltInParameter.STRUCTURAL_MATERIAL_PARAM, StorageType.ElementId, false, ElementId.InvalidElementId);
+            if (c == BuiltInCategory.OST_StructuralFraming)
+                AddBuiltIn(BuiltInParameter.STRUCTURAL_BEND_DIR_ANGLE, StorageType.Double, false, 0.0);
+        }
     }
 
     public class ParameterElement : Element
@@ -226,5 +247,18 @@ namespace Autodesk.Revit.DB
         }
 
         public Definition GetDefinition() => _definition;
+    }
+}
+
+namespace Autodesk.Revit.DB.Structure
+{
+    public enum StructuralType
+    {
+        NonStructural,
+        Beam,
+        Brace,
+        Column,
+        Footing,
+        UnknownFraming,
     }
 }

@@ -127,13 +127,9 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class FloorType : ElementType
+    public class FloorType : HostObjAttributes
     {
-        internal FloorType(Document document, string name) : base(document)
-        {
-            Name = name;
-            Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_Floors);
-        }
+        internal FloorType(Document document, string name, double thickness) : base(document, BuiltInCategory.OST_Floors, name, thickness) { }
 
         public override string FamilyName => "Floor";
     }
@@ -152,6 +148,13 @@ namespace Autodesk.Revit.DB
         }
 
         public FloorType FloorType => Document.GetElement(TypeId) as FloorType;
+
+        /// <summary>The floor's top lies at its level plus this offset; its layers go down from there.</summary>
+        internal override void OnAdded()
+        {
+            base.OnAdded();
+            AddBuiltIn(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, StorageType.Double, false, 0.0);
+        }
 
         /// <summary>Stand-in only: the boundary loops the floor was made with.</summary>
         public IList<CurveLoop> GetProfile() => _profile.AsReadOnly();

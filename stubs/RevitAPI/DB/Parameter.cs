@@ -126,6 +126,13 @@ namespace Autodesk.Revit.DB
             BuiltInParameter = parameter;
         }
 
+        /// <summary>A family's own parameter: no built-in id.</summary>
+        internal InternalDefinition(string name, StorageType storage)
+            : base(name, storage == StorageType.String ? SpecTypeId.String.Text : SpecTypeId.Number)
+        {
+            BuiltInParameter = BuiltInParameter.INVALID;
+        }
+
         public BuiltInParameter BuiltInParameter { get; }
     }
 
