@@ -85,7 +85,7 @@ namespace brabedex
 
                     // Reached only for a building model with at least one proxy entry.
                     mapper.MapCubsToRevitFamily(
-                        cubsModel,
+                        linkedCubsModel,
                         mappingDict,
                         cubsModel,            
                         true,
