@@ -44,8 +44,8 @@ namespace brabedex.Services.Logging
         }
 
         /// <summary>
-        /// Merges records that share a Message into one record, keeping the Level and Time of the
-        /// first record in each group.
+        /// Merges records that share a Message into one record, keeping the Level, Time and
+        /// Exception of the first record in each group.
         /// </summary>
         public static List<LogEvent> ConsolidateDuplicateLogMessage(List<LogEvent> logEvents)
         {
@@ -78,7 +78,8 @@ namespace brabedex.Services.Logging
                     Message = group.Key,
                     Properties = combinedProperties,
                     Level = group.First().Level,
-                    Time = group.First().Time
+                    Time = group.First().Time,
+                    Exception = group.First().Exception
                 };
 
                 updatedLogs.Add(logEvent);

@@ -30,7 +30,7 @@ namespace brabedex.Utils
             string relativeLogFilePath = $@"Autodesk\Revit\Addins\{Constants.REVIT_VERSION}\Podium\Logs\";
             string fullFilePath = Path.Combine(appDataFolderPath, relativeLogFilePath, logFileName);
 
-            FileTarget logfile = new("logfile")
+            FileTarget logfile = new("file")
             {
                 FileName = fullFilePath,
             };

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace brabedex.Views
+{
+    public partial class ProjectView : UserControl
+    {
+        public ProjectView()
+        {
+            InitializeComponent();
+        }
+    }
+}
