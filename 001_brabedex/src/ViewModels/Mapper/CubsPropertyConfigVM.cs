@@ -5,7 +5,7 @@ namespace brabedex.ViewModels.Mapper
 {
     public class CubsPropertyConfigVM : TrackableVM
     {
-        public CubsPropertyConfig Model { get; }
+        public CubsPropertyConfig Model { get; set; }
 
         private string facet;
         public string Facet { get => facet; set { SetAndTrack(ref facet, value); OnPropertyChanged(nameof(Facet)); } }

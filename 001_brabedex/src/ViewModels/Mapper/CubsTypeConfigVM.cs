@@ -9,7 +9,7 @@ namespace brabedex.ViewModels.Mapper
         private string type;
         private string productType;
 
-        public CubsTypeConfig Model { get; }
+        public CubsTypeConfig Model { get; set; }
 
         public string Nature
         {

@@ -13,7 +13,7 @@ namespace brabedex.ViewModels.Mapper
     /// </summary>
     public class MapItemVM : TrackableVM
     {
-        public MapItem Model { get; }
+        public MapItem Model { get; set; }
 
         private CubsTypeConfigVM fromType;
         public CubsTypeConfigVM FromType { get => fromType; set { SetAndTrack(ref fromType, value); OnPropertyChanged(nameof(FromType)); } }

@@ -7,7 +7,7 @@ namespace brabedex.ViewModels.Mapper
     /// </summary>
     public class PropertyMapVM : TrackableVM
     {
-        public PropertyMap Model { get; }
+        public PropertyMap Model { get; set; }
 
         private bool overrideFromProperty;
         public bool OverrideFromProperty { get => overrideFromProperty; set { SetAndTrack(ref overrideFromProperty, value); OnPropertyChanged(nameof(OverrideFromProperty)); } }

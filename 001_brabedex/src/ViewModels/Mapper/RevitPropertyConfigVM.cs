@@ -6,7 +6,7 @@ namespace brabedex.ViewModels.Mapper
 {
     public class RevitPropertyConfigVM : TrackableVM
     {
-        public RevitPropertyConfig Model { get; }
+        public RevitPropertyConfig Model { get; set; }
 
         private string property;
         public string Property { get => property; set { SetAndTrack(ref property, value); OnPropertyChanged(nameof(Property)); } }

@@ -4,7 +4,7 @@ namespace brabedex.ViewModels.Mapper
 {
     public class RevitTypeConfigVM : TrackableVM
     {
-        public RevitTypeConfig Model { get; }
+        public RevitTypeConfig Model { get; set; }
 
         private string revitCategory;
         public string RevitCategory { get => revitCategory; set { SetAndTrack(ref revitCategory, value); OnPropertyChanged(nameof(RevitCategory)); } }
