@@ -6,7 +6,6 @@ using Podium.Shared.Models;
 using Podium.Shared.Services.Auth;
 using brabedex.Services.Auth;
 using Podium.Shared.Services;
-using Podium.Shared.Services.Connect;
 using RestSharp;
 using System;
 using System.Diagnostics;

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using NLog;
 using Podium.Shared.Models;
 using Podium.Shared.Services;
-using Podium.Shared.Utils;
+using brabedex.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using brabedex.Models.AppConfig;
