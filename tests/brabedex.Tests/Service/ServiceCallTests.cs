@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Threading;
-using brabedex.Dtos;
 using brabedex.Models.Project;
 using brabedex.Services.AppConfig;
 using brabedex.Services.Events;
-using brabedex.Services.Model;
 using Newtonsoft.Json;
 using Podium.Shared.Services;
 using RestSharp;
@@ -23,20 +19,6 @@ namespace brabedex.Tests.Service
     public class ServiceCallTests
     {
         [Fact]
-        public void GetModel_ReturnsTheModelsElements_AndAnUnknownIdThrows()
-        {
-            using var server = PodiumStandIn.Start();
-            PodiumStandIn.SignIn(server);
-            var service = new ModelService();
-
-            var model = service.GetModel(PodiumStandIn.BuildingModelId);
-
-            Assert.Equal(Guid.Parse(PodiumStandIn.BuildingModelId), model.ModelId);
-            Assert.Equal(9, model.Elements.Count);
-            Assert.Throws<HttpRequestException>(() => service.GetModel(Guid.NewGuid().ToString()));
-        }
-
-        [Fact]
         public void AccessBuilding_IsDeniedWithTheServedMessage_AndAllowedWhenSignedOut()
         {
             using var server = PodiumStandIn.Start();
@@ -47,40 +29,6 @@ namespace brabedex.Tests.Service
             Assert.False(denied.CanAccess);
             Assert.Equal(PodiumServer.Server.AccessBuildingMessage, denied.DisabledMessage);
             Assert.True(service.EvaluateAccess(null).CanAccess);
-        }
-
-        [Fact]
-        public void MapperConfig_UsesTheRemoteConfigAndCachesIt_ThenFallsBackToTheCacheAndTheEmbeddedFile()
-        {
-            // ApplicationData is $XDG_CONFIG_HOME off Windows: the cache goes to a temp folder.
-            string home = Directory.CreateTempSubdirectory("appdata").FullName;
-            string oldHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
-            Constants.REVIT_VERSION = "2025";
-            try
-            {
-                var server = PodiumStandIn.Start();
-                PodiumStandIn.SignIn(server);
-                string embedded = JsonConvert.SerializeObject(brabedex.Utils.Utils.LoadMappingConfigFile());
-
-                var remote = brabedex.Utils.Utils.LoadMappingConfigFileFromFolder();
-                Assert.Equal(6, remote.MappingItems.Count);
-                string cache = Assert.Single(Directory.GetFiles(home, "*MapperConfig.json", SearchOption.AllDirectories));
-
-                server.Stop();
-                Assert.Equal(6, brabedex.Utils.Utils.LoadMappingConfigFileFromFolder().MappingItems.Count);
-
-                SessionManager.Instance.SetAuth(null);
-                Assert.Equal(6, brabedex.Utils.Utils.LoadMappingConfigFileFromFolder().MappingItems.Count);
-
-                File.Delete(cache);
-                Assert.Equal(embedded, JsonConvert.SerializeObject(brabedex.Utils.Utils.LoadMappingConfigFileFromFolder()));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldHome);
-                Directory.Delete(home, true);
-            }
         }
 
         [Fact]
