@@ -9,7 +9,7 @@ using Xunit;
 namespace brabedex.Tests.Service
 {
     /// <summary>
-    /// The calls that read CUBS models and the mapper config (their types come with issue 3).
+    /// The calls that read CUBS models and the mapper config.
     /// </summary>
     [Collection("Session")]
     public class ModelAndMapperConfigTests
