@@ -45,9 +45,6 @@ namespace Autodesk.Revit.DB
             _shape.AddRange(shape);
         }
 
-        /// <summary>Stand-in only: the shapes set on the element (Revit reads them through get_Geometry).</summary>
-        public IList<GeometryObject> GetShape() => _shape.AsReadOnly();
-
         public override BoundingBoxXYZ get_BoundingBox(View view)
         {
             var points = new List<XYZ>();
@@ -136,11 +133,8 @@ namespace Autodesk.Revit.DB
 
     public class Floor : Element
     {
-        private readonly List<CurveLoop> _profile;
-
-        private Floor(Document document, IList<CurveLoop> profile, ElementId floorTypeId, ElementId levelId) : base(document)
+        private Floor(Document document, ElementId floorTypeId, ElementId levelId) : base(document)
         {
-            _profile = profile.ToList();
             TypeId = floorTypeId;
             LevelId = levelId;
             Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_Floors);
@@ -156,9 +150,6 @@ namespace Autodesk.Revit.DB
             AddBuiltIn(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, StorageType.Double, false, 0.0);
         }
 
-        /// <summary>Stand-in only: the boundary loops the floor was made with.</summary>
-        public IList<CurveLoop> GetProfile() => _profile.AsReadOnly();
-
         public static Floor Create(Document document, IList<CurveLoop> profile, ElementId floorTypeId, ElementId levelId)
         {
             if (profile == null || profile.Count == 0 || profile.Any(l => l == null || l.IsOpen() || l.NumberOfCurves() < 3))
@@ -167,7 +158,7 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The element is not a floor type.");
             if (document.GetElement(levelId) is not Level)
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The element is not a level.");
-            return document.AddElement(new Floor(document, profile, floorTypeId, levelId));
+            return document.AddElement(new Floor(document, floorTypeId, levelId));
         }
     }
 
@@ -281,18 +272,13 @@ namespace Autodesk.Revit.DB
 
     public class FilledRegion : Element
     {
-        private readonly List<CurveLoop> _boundaries;
-
-        private FilledRegion(Document document, ElementId typeId, ElementId viewId, IList<CurveLoop> boundaries) : base(document)
+        private FilledRegion(Document document, ElementId typeId, ElementId viewId) : base(document)
         {
             TypeId = typeId;
             OwnerViewId = viewId;
-            _boundaries = boundaries.ToList();
             Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_DetailComponents);
             Name = document.GetElement(typeId).Name;
         }
-
-        public IList<CurveLoop> GetBoundaries() => _boundaries.AsReadOnly();
 
         public static FilledRegion Create(Document document, ElementId typeId, ElementId viewId, IList<CurveLoop> boundaries)
         {
@@ -302,7 +288,7 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The view cannot hold a filled region.");
             if (boundaries == null || boundaries.Count == 0 || boundaries.Any(l => l == null || l.IsOpen()))
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The boundaries are not closed loops.");
-            return document.AddElement(new FilledRegion(document, typeId, viewId, boundaries));
+            return document.AddElement(new FilledRegion(document, typeId, viewId));
         }
     }
 

@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 
 namespace Autodesk.Revit.DB
@@ -61,24 +60,7 @@ namespace Autodesk.Revit.DB
 
         public string AsString() => StorageType == StorageType.String ? (string)_value : null;
         public double AsDouble() => StorageType == StorageType.Double && _value != null ? (double)_value : 0.0;
-        public int AsInteger() => StorageType == StorageType.Integer && _value != null ? (int)_value : 0;
         public ElementId AsElementId() => StorageType == StorageType.ElementId ? (ElementId)_value ?? ElementId.InvalidElementId : ElementId.InvalidElementId;
-
-        public string AsValueString()
-        {
-            if (_value == null) return null;
-            switch (StorageType)
-            {
-                case StorageType.Double: return ((double)_value).ToString("0.###", CultureInfo.InvariantCulture);
-                case StorageType.Integer: return ((int)_value).ToString(CultureInfo.InvariantCulture);
-                case StorageType.ElementId:
-                    var id = (ElementId)_value;
-                    var category = Element?.Document?.Settings.Categories.Find(id);
-                    if (category != null) return category.Name;
-                    return Element?.Document?.GetElement(id)?.Name ?? id.ToString();
-                default: return (string)_value;
-            }
-        }
 
         public void Dispose() { }
 

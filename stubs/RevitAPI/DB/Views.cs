@@ -55,10 +55,6 @@ namespace Autodesk.Revit.DB
 
     public class View : Element
     {
-        private readonly HashSet<ElementId> _hiddenCategories = new();
-        private readonly Dictionary<ElementId, OverrideGraphicSettings> _overrides = new();
-        private readonly Dictionary<ElementId, ElementId> _colorFillSchemes = new();
-
         internal View(Document document, string name, ViewType viewType, ElementId typeId, ElementId levelId) : base(document)
         {
             Name = name;
@@ -83,35 +79,25 @@ namespace Autodesk.Revit.DB
 
         public bool CanCategoryBeHidden(ElementId categoryId) => Document.Settings.Categories.Find(categoryId) != null;
 
-        public bool GetCategoryHidden(ElementId categoryId) => _hiddenCategories.Contains(categoryId);
-
         public void SetCategoryHidden(ElementId categoryId, bool hide)
         {
             if (!CanCategoryBeHidden(categoryId))
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The category cannot be hidden in this view.");
-            if (hide) _hiddenCategories.Add(categoryId);
-            else _hiddenCategories.Remove(categoryId);
         }
 
         public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings overrideGraphicSettings)
         {
             if (Document.GetElement(elementId) == null)
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The element is not in the document.");
-            _overrides[elementId] = overrideGraphicSettings?.Copy() ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException("overrideGraphicSettings");
+            if (overrideGraphicSettings == null)
+                throw new Autodesk.Revit.Exceptions.ArgumentNullException("overrideGraphicSettings");
         }
-
-        public OverrideGraphicSettings GetElementOverrides(ElementId elementId) =>
-            _overrides.TryGetValue(elementId, out var o) ? o.Copy() : new OverrideGraphicSettings();
 
         public void SetColorFillSchemeId(ElementId categoryId, ElementId schemeId)
         {
             if (Document.GetElement(schemeId) is not ColorFillScheme scheme || scheme.CategoryId != categoryId)
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The scheme is not a colour fill scheme of that category.");
-            _colorFillSchemes[categoryId] = schemeId;
         }
-
-        public ElementId GetColorFillSchemeId(ElementId categoryId) =>
-            _colorFillSchemes.TryGetValue(categoryId, out var id) ? id : ElementId.InvalidElementId;
     }
 
     public class ViewPlan : View
@@ -220,33 +206,19 @@ namespace Autodesk.Revit.DB
 
     public class OverrideGraphicSettings : IDisposable
     {
-        public Color ProjectionLineColor { get; private set; } = Color.InvalidColorValue;
-        public Color CutLineColor { get; private set; } = Color.InvalidColorValue;
-        public int ProjectionLineWeight { get; private set; } = -1;
-        public int CutLineWeight { get; private set; } = -1;
-        public ElementId SurfaceForegroundPatternId { get; private set; } = ElementId.InvalidElementId;
-        public Color SurfaceForegroundPatternColor { get; private set; } = Color.InvalidColorValue;
-        public int Transparency { get; private set; }
+        // Nothing reads overrides back, so the settings only check their arguments.
+        public OverrideGraphicSettings SetProjectionLineColor(Color color) => this;
+        public OverrideGraphicSettings SetCutLineColor(Color color) => this;
+        public OverrideGraphicSettings SetProjectionLineWeight(int weight) => CheckWeight(weight);
+        public OverrideGraphicSettings SetCutLineWeight(int weight) => CheckWeight(weight);
+        public OverrideGraphicSettings SetSurfaceForegroundPatternId(ElementId id) => this;
+        public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color color) => this;
 
-        public OverrideGraphicSettings SetProjectionLineColor(Color color) { ProjectionLineColor = color; return this; }
-        public OverrideGraphicSettings SetCutLineColor(Color color) { CutLineColor = color; return this; }
-        public OverrideGraphicSettings SetProjectionLineWeight(int weight) { ProjectionLineWeight = CheckWeight(weight); return this; }
-        public OverrideGraphicSettings SetCutLineWeight(int weight) { CutLineWeight = CheckWeight(weight); return this; }
-        public OverrideGraphicSettings SetSurfaceForegroundPatternId(ElementId id) { SurfaceForegroundPatternId = id; return this; }
-        public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color color) { SurfaceForegroundPatternColor = color; return this; }
+        public OverrideGraphicSettings SetSurfaceTransparency(int transparency) =>
+            transparency is >= 0 and <= 100 ? this : throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("The transparency must be between 0 and 100.");
 
-        public OverrideGraphicSettings SetSurfaceTransparency(int transparency)
-        {
-            if (transparency < 0 || transparency > 100)
-                throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("The transparency must be between 0 and 100.");
-            Transparency = transparency;
-            return this;
-        }
-
-        internal OverrideGraphicSettings Copy() => (OverrideGraphicSettings)MemberwiseClone();
-
-        private static int CheckWeight(int weight) =>
-            weight is >= 1 and <= 16 ? weight : throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("The line weight must be between 1 and 16.");
+        private OverrideGraphicSettings CheckWeight(int weight) =>
+            weight is >= 1 and <= 16 ? this : throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("The line weight must be between 1 and 16.");
 
         public void Dispose() { }
     }

@@ -21,7 +21,7 @@ namespace Autodesk.Revit.DB
 
         public double Volume { get; }
 
-        public BoundingBoxXYZ GetBoundingBox() => new BoundingBoxXYZ
+        internal BoundingBoxXYZ GetBoundingBox() => new BoundingBoxXYZ
         {
             Min = new XYZ(_vertices.Min(p => p.X), _vertices.Min(p => p.Y), _vertices.Min(p => p.Z)),
             Max = new XYZ(_vertices.Max(p => p.X), _vertices.Max(p => p.Y), _vertices.Max(p => p.Z)),
@@ -37,8 +37,6 @@ namespace Autodesk.Revit.DB
 
         /// <summary>Three corners per triangle.</summary>
         public IList<XYZ> Vertices { get; }
-
-        public int NumTriangles => Vertices.Count / 3;
     }
 
     public class SolidOptions
