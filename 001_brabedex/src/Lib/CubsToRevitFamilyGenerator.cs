@@ -14,7 +14,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Transform = brabedex.Models.CubsModel.CubsObject.Geometry.Primitives.Transform;
 using Vector3 = System.Numerics.Vector3;
 
@@ -291,8 +290,8 @@ namespace brabedex.Lib
         }
 
         /// <summary>
-        /// The (first) type of the family in that file, loaded from the add-in's Resources/RevitFamilies
-        /// folder for this Revit version (else 2025) when the document lacks it.
+        /// The (first) type of the family in that file, loaded as the steel families are
+        /// (SteelFamilySymbolResolver.LoadFamily) when the document lacks it.
         /// </summary>
         private FamilySymbol GetFamilySymbol(string familyFileName)
         {
@@ -300,14 +299,7 @@ namespace brabedex.Lib
             var family = FindFamily(familyName);
             if (family == null)
             {
-                var folder = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? string.Empty, "Resources", "RevitFamilies");
-                var path = new[] { Constants.REVIT_VERSION, "2025" }
-                    .Where(version => !string.IsNullOrWhiteSpace(version))
-                    .Select(version => Path.Combine(folder, version.Trim(), familyFileName))
-                    .FirstOrDefault(File.Exists);
-                if (path != null)
-                    _doc.LoadFamily(path);
-
+                SteelFamilySymbolResolver.LoadFamily(_doc, familyFileName);
                 family = FindFamily(familyName);
                 if (family == null)
                 {
@@ -318,11 +310,8 @@ namespace brabedex.Lib
             }
 
             var symbol = family.GetFamilySymbolIds().Select(_doc.GetElement).OfType<FamilySymbol>().FirstOrDefault();
-            if (symbol != null && !symbol.IsActive)
-            {
-                symbol.Activate();
-                _doc.Regenerate();
-            }
+            if (symbol != null)
+                SteelFamilySymbolResolver.EnsureSymbolActive(_doc, symbol);
             return symbol;
         }
 

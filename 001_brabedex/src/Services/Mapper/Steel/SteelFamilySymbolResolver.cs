@@ -242,7 +242,7 @@ public static class SteelFamilySymbolResolver
     /// A symbol must be active before instances of it can be placed. Regenerate makes the
     /// activation take effect for placement in the same transaction.
     /// </summary>
-    private static void EnsureSymbolActive(Document doc, FamilySymbol symbol)
+    internal static void EnsureSymbolActive(Document doc, FamilySymbol symbol)
     {
         if (!symbol.IsActive)
         {
@@ -255,7 +255,7 @@ public static class SteelFamilySymbolResolver
     /// Tries the embedded resource first, then disk. An exception while loading the embedded copy
     /// is logged and falls through to the disk path instead of failing.
     /// </summary>
-    private static bool LoadFamily(Document doc, string familyFileName)
+    internal static bool LoadFamily(Document doc, string familyFileName)
     {
         // Prefer embedded family so a fresh install can load Podium steel families
         // without depending on disk files inside Autodesk\Revit\Addins.
