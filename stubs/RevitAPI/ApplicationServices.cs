@@ -10,8 +10,6 @@ namespace Autodesk.Revit.ApplicationServices
         public Application() { Create = new Autodesk.Revit.Creation.Application(); }
 
         public string VersionNumber => "2025";
-        public string VersionName => "Autodesk Revit 2025";
-        public string VersionBuild => "25.0.0.0";
         public Autodesk.Revit.Creation.Application Create { get; }
 
         public string SharedParametersFilename { get; set; } = string.Empty;

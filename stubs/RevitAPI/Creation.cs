@@ -24,7 +24,7 @@ namespace Autodesk.Revit.Creation
             if (!IsEnclosed(level, point))
             {
                 _document.PendingFailures.Add(new FailureMessageAccessor(BuiltInFailures.RoomFailures.RoomNotEnclosed,
-                    FailureSeverity.Warning, "Room is not in a properly enclosed region"));
+                    FailureSeverity.Warning));
             }
             return room;
         }

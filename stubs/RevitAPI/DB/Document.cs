@@ -36,7 +36,6 @@ namespace Autodesk.Revit.DB
         public Settings Settings { get; }
         public BindingMap ParameterBindings { get; }
         public string Title { get; set; } = "Project1";
-        public string PathName => string.Empty;
         public bool IsFamilyDocument => false;
         public bool IsModifiable => OpenTransaction != null;
         public bool IsReadOnly => false;
@@ -216,7 +215,6 @@ namespace Autodesk.Revit.DB
         public BuiltInCategory BuiltInCategory { get; }
         public CategoryType CategoryType { get; }
         public bool AllowsBoundParameters { get; }
-        public Category Parent => null;
 
         public static Category GetCategory(Document document, BuiltInCategory categoryId) =>
             document.Settings.Categories.get_Item(categoryId);
@@ -262,8 +260,6 @@ namespace Autodesk.Revit.DB
             _items.Add(item);
             return true;
         }
-
-        public int Erase(Category item) => _items.RemoveAll(c => c.Id == item?.Id);
 
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }

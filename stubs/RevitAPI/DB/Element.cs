@@ -20,8 +20,6 @@ namespace Autodesk.Revit.DB
 
         public Document Document { get; }
         public ElementId Id { get; internal set; }
-        public string UniqueId => $"stand-in-{Id}";
-        public bool IsValidObject => Document != null && Document.GetElement(Id) == this;
         public Category Category { get; internal set; }
         public ElementId OwnerViewId { get; internal set; } = ElementId.InvalidElementId;
         public ElementId LevelId { get; internal set; } = ElementId.InvalidElementId;
@@ -246,7 +244,6 @@ namespace Autodesk.Revit.DB
             Name = definition.Name;
         }
 
-        public Definition GetDefinition() => _definition;
     }
 }
 

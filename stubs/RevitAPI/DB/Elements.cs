@@ -17,9 +17,6 @@ namespace Autodesk.Revit.DB
             Category = category;
         }
 
-        public string ApplicationId { get; set; } = string.Empty;
-        public string ApplicationDataId { get; set; } = string.Empty;
-
         public static bool IsValidCategoryId(ElementId categoryId, Document document)
         {
             var category = document.Settings.Categories.Find(categoryId);
@@ -37,12 +34,6 @@ namespace Autodesk.Revit.DB
         {
             if (shape == null) throw new Autodesk.Revit.Exceptions.ArgumentNullException("shape");
             _shape = shape.ToList();
-        }
-
-        public void AppendShape(IList<GeometryObject> shape)
-        {
-            if (shape == null) throw new Autodesk.Revit.Exceptions.ArgumentNullException("shape");
-            _shape.AddRange(shape);
         }
 
         public override BoundingBoxXYZ get_BoundingBox(View view)
@@ -79,8 +70,6 @@ namespace Autodesk.Revit.DB
             get => get_Parameter(BuiltInParameter.LEVEL_ELEV).AsDouble();
             set => get_Parameter(BuiltInParameter.LEVEL_ELEV).Set(value);
         }
-
-        public double ProjectElevation => Elevation;
 
         public override string Name
         {
@@ -178,11 +167,8 @@ namespace Autodesk.Revit.DB
 
         public Color Color { get; set; } = new Color(127, 127, 127);
         public int Transparency { get; set; }
-        public int Shininess { get; set; }
         public ElementId CutForegroundPatternId { get; set; } = ElementId.InvalidElementId;
         public Color CutForegroundPatternColor { get; set; } = new Color(0, 0, 0);
-        public ElementId SurfaceForegroundPatternId { get; set; } = ElementId.InvalidElementId;
-        public Color SurfaceForegroundPatternColor { get; set; } = new Color(0, 0, 0);
 
         public static ElementId Create(Document document, string name)
         {
@@ -265,8 +251,6 @@ namespace Autodesk.Revit.DB
         public override string FamilyName => "Filled region";
         public ElementId ForegroundPatternId { get; set; } = ElementId.InvalidElementId;
         public ElementId BackgroundPatternId { get; set; } = ElementId.InvalidElementId;
-        public Color ForegroundPatternColor { get; set; } = new Color(0, 0, 0);
-        public Color BackgroundPatternColor { get; set; } = new Color(255, 255, 255);
         public bool IsMasking { get; set; }
     }
 

@@ -38,33 +38,12 @@ namespace Autodesk.Revit.DB
             return this;
         }
 
-        public FilteredElementCollector OfCategoryId(ElementId categoryId)
-        {
-            _filters.Add(e => e.Category != null && e.Category.Id == categoryId);
-            return this;
-        }
-
-        public FilteredElementCollector WhereElementIsElementType()
-        {
-            _filters.Add(e => e is ElementType);
-            return this;
-        }
-
-        public FilteredElementCollector WhereElementIsNotElementType()
-        {
-            _filters.Add(e => e is not ElementType);
-            return this;
-        }
-
         public IList<Element> ToElements() => this.ToList();
-
-        public ICollection<ElementId> ToElementIds() => this.Select(e => e.Id).ToList();
 
         public Element FirstElement() => this.FirstOrDefault();
 
         public ElementId FirstElementId() => FirstElement()?.Id ?? ElementId.InvalidElementId;
 
-        public int GetElementCount() => this.Count();
 
         public IEnumerator<Element> GetEnumerator() =>
             _document.AllElements.Where(e => _filters.All(f => f(e))).ToList().GetEnumerator();

@@ -44,7 +44,6 @@ namespace Autodesk.Revit.DB
         }
 
         public Location Location { get; }
-        public Level ReferenceLevel => Document.GetElement(LevelId) as Level;
 
         private protected static void Check<TType>(Document document, ElementId typeId, ElementId levelId, XYZ start, XYZ end)
         {

@@ -34,7 +34,6 @@ namespace Autodesk.Revit.DB
         public StorageType StorageType { get; }
         public bool IsReadOnly { get; }
         public bool HasValue => _value != null;
-        public bool IsShared => Definition is ExternalDefinition;
         public Guid GUID => Definition is ExternalDefinition ext ? ext.GUID : throw new Autodesk.Revit.Exceptions.InvalidOperationException("The parameter is not a shared parameter.");
         public ElementId Id => Definition is InternalDefinition i ? new ElementId(i.BuiltInParameter) : Definition?.ParameterElementId ?? ElementId.InvalidElementId;
 
@@ -154,7 +153,6 @@ namespace Autodesk.Revit.DB
         public bool UserModifiable { get; set; } = true;
 
         public ForgeTypeId GetDataType() => _dataType;
-        public void SetDataType(ForgeTypeId dataType) => _dataType = dataType;
 
         public void Dispose() { }
     }

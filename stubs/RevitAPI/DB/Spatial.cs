@@ -71,8 +71,6 @@ namespace Autodesk.Revit.DB.Architecture
         internal Room(Document document, Level level, UV point, string number)
             : base(document, level, point, BuiltInCategory.OST_Rooms, "Room", number) { }
 
-        public double UnboundedHeight => get_Parameter(BuiltInParameter.ROOM_HEIGHT).AsDouble();
-
         internal override void OnAdded()
         {
             base.OnAdded();

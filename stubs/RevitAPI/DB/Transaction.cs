@@ -35,10 +35,6 @@ namespace Autodesk.Revit.DB
 
         public string Name { get; private set; }
         public string GetName() => Name;
-        public void SetName(string name) => Name = name;
-        public TransactionStatus GetStatus() => _status;
-        public bool HasStarted() => _status != TransactionStatus.Uninitialized;
-        public bool HasEnded() => _status is TransactionStatus.Committed or TransactionStatus.RolledBack;
 
         public TransactionStatus Start(string name)
         {
@@ -154,8 +150,6 @@ namespace Autodesk.Revit.DB
             _messages.Remove(failure);
         }
 
-        public void DeleteAllWarnings() => _messages.RemoveAll(m => m.GetSeverity() == FailureSeverity.Warning);
-
         public void Dispose() { }
     }
 
@@ -163,18 +157,15 @@ namespace Autodesk.Revit.DB
     {
         private readonly FailureDefinitionId _id;
         private readonly FailureSeverity _severity;
-        private readonly string _description;
 
-        public FailureMessageAccessor(FailureDefinitionId id, FailureSeverity severity, string description)
+        public FailureMessageAccessor(FailureDefinitionId id, FailureSeverity severity)
         {
             _id = id;
             _severity = severity;
-            _description = description;
         }
 
         public FailureDefinitionId GetFailureDefinitionId() => _id;
         public FailureSeverity GetSeverity() => _severity;
-        public string GetDescriptionText() => _description;
 
         public void Dispose() { }
     }

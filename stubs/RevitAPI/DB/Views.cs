@@ -102,18 +102,16 @@ namespace Autodesk.Revit.DB
 
     public class ViewPlan : View
     {
-        private PlanViewRange _viewRange;
-
         private ViewPlan(Document document, string name, ViewType viewType, ElementId typeId, Level level)
-            : base(document, name, viewType, typeId, level.Id)
+            : base(document, name, viewType, typeId, level.Id) { }
+
+        public PlanViewRange GetViewRange() => new PlanViewRange();
+
+        public void SetViewRange(PlanViewRange viewRange)
         {
-            _viewRange = new PlanViewRange(level.Id);
+            if (viewRange == null)
+                throw new Autodesk.Revit.Exceptions.ArgumentNullException("viewRange");
         }
-
-        public PlanViewRange GetViewRange() => _viewRange.Copy();
-
-        public void SetViewRange(PlanViewRange viewRange) =>
-            _viewRange = viewRange?.Copy() ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException("viewRange");
 
         /// <summary>Makes a plan of the level, named after it (with " (n)" when that name is taken).</summary>
         public static ViewPlan Create(Document document, ElementId viewFamilyTypeId, ElementId levelId)
@@ -149,8 +147,6 @@ namespace Autodesk.Revit.DB
         private View3D(Document document, string name, ElementId typeId)
             : base(document, name, ViewType.ThreeD, typeId, ElementId.InvalidElementId) { }
 
-        public bool IsPerspective => false;
-
         /// <summary>Makes an isometric view named after the next free "3D View n".</summary>
         public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId)
         {
@@ -172,34 +168,10 @@ namespace Autodesk.Revit.DB
         ViewDepthPlane,
     }
 
+    /// <summary>Nothing reads a view range back, so it keeps no offsets.</summary>
     public class PlanViewRange : IDisposable
     {
-        private readonly Dictionary<PlanViewPlane, double> _offsets = new();
-        private readonly Dictionary<PlanViewPlane, ElementId> _levels = new();
-
-        internal PlanViewRange(ElementId levelId)
-        {
-            // Revit's default range: top 7'6", cut plane 4'0", bottom and view depth at the level.
-            _offsets[PlanViewPlane.TopClipPlane] = 7.5;
-            _offsets[PlanViewPlane.CutPlane] = 4.0;
-            _offsets[PlanViewPlane.BottomClipPlane] = 0.0;
-            _offsets[PlanViewPlane.ViewDepthPlane] = 0.0;
-            _offsets[PlanViewPlane.UnderlayBottom] = 0.0;
-            foreach (var plane in _offsets.Keys.ToList()) _levels[plane] = levelId;
-        }
-
-        private PlanViewRange(PlanViewRange other)
-        {
-            _offsets = new Dictionary<PlanViewPlane, double>(other._offsets);
-            _levels = new Dictionary<PlanViewPlane, ElementId>(other._levels);
-        }
-
-        internal PlanViewRange Copy() => new PlanViewRange(this);
-
-        public double GetOffset(PlanViewPlane plane) => _offsets[plane];
-        public void SetOffset(PlanViewPlane plane, double offset) => _offsets[plane] = offset;
-        public ElementId GetLevelId(PlanViewPlane plane) => _levels[plane];
-        public void SetLevelId(PlanViewPlane plane, ElementId levelId) => _levels[plane] = levelId;
+        public void SetOffset(PlanViewPlane plane, double offset) { }
 
         public void Dispose() { }
     }
@@ -225,26 +197,18 @@ namespace Autodesk.Revit.DB
 
     public class Color : IDisposable
     {
-        private readonly bool _valid;
-
         public Color(byte red, byte green, byte blue)
         {
             Red = red;
             Green = green;
             Blue = blue;
-            _valid = true;
         }
-
-        private Color() { }
-
-        public static Color InvalidColorValue => new Color();
 
         public byte Red { get; }
         public byte Green { get; }
         public byte Blue { get; }
-        public bool IsValid => _valid;
 
-        public override string ToString() => _valid ? $"({Red}, {Green}, {Blue})" : "(invalid)";
+        public override string ToString() => $"({Red}, {Green}, {Blue})";
 
         public void Dispose() { }
     }

@@ -92,7 +92,6 @@ namespace Autodesk.Revit.UI
 
         public string Name { get; }
         public string ToolTip { get; set; }
-        public string LongDescription { get; set; }
 
         public void SetContextualHelp(ContextualHelp contextualHelp) => _help = contextualHelp;
         public ContextualHelp GetContextualHelp() => _help;
