@@ -44,7 +44,6 @@ namespace Autodesk.Revit.DB
 
         public ElementId FirstElementId() => FirstElement()?.Id ?? ElementId.InvalidElementId;
 
-
         public IEnumerator<Element> GetEnumerator() =>
             _document.AllElements.Where(e => _filters.All(f => f(e))).ToList().GetEnumerator();
 
