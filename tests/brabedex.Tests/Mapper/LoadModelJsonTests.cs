@@ -38,7 +38,7 @@ namespace brabedex.Tests.Mapper
         {
             CubsModel model = Read("building-view.json");
             Assert.Equal("BuildingView", Kind(model));
-            Assert.Equal(7, model.Elements.Count);
+            Assert.Equal(8, model.Elements.Count);
 
             // Without a site model the command maps in the JSON's own coordinates.
             _mapper.MapCubsToRevit(model, Mapping(), (CubsTransform)null, true, true, false);
@@ -61,6 +61,10 @@ namespace brabedex.Tests.Mapper
             var slab = Assert.Single(shapes, s => s.Category.Name == "Floors");
             Assert.Equal("CUBS", slab.LookupParameter("Podium Source").AsString());
             AssertBox(slab, (0, 0, 3.5), (20, 12, 3.75));
+
+            // The wall's spine (2,2)-(18,2)-(18,10), 0.2 wide, mitred at its corner, 3 m deep.
+            var wall = Assert.Single(shapes, s => s.Category.Name == "Walls");
+            AssertBox(wall, (2, 1.9, 0), (18.1, 10, 3));
         }
 
         [Theory]

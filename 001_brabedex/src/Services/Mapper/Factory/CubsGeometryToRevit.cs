@@ -97,7 +97,7 @@ namespace brabedex.Services.Mapper.Factory
 
                 case GeometryType.ExtrudedSpine2d:
                     var extSpine = tGeom.Value as ExtrudedSpine2d;
-                    break;
+                    return extSpine.ToRevit(transform, localPlane, material, cubsUnit);
 
                 case GeometryType.Extrusion3dAlongPolyline:
                     var ext3DAlongPoly = tGeom.Value as Extrusion3dAlongPolyline;
