@@ -321,6 +321,8 @@ namespace PodiumServer
 
         private IEnumerable<JObject> Components()
         {
+            // AccessBuilding is answered whatever the data folder holds; a missing mapper config
+            // leaves out only its own component.
             yield return new JObject
             {
                 ["id"] = 12,
@@ -330,6 +332,8 @@ namespace PodiumServer
                 ["componentConfig"] = new JObject { ["enabled"] = false, ["disabledMessage"] = AccessBuildingMessage },
                 ["roles"] = new JArray()
             };
+            if (!File.Exists(Path.Combine(_dataDir, "mapper-config.json")))
+                yield break;
             yield return new JObject
             {
                 ["id"] = 13,
