@@ -1,6 +1,8 @@
 namespace Podium.Loader.Models
 {
-    // Nothing reads a setting yet; a new instance is the defaults.
+    /// <summary>
+    /// The loader's settings, stored as JSON; a new instance is the defaults.
+    /// </summary>
     internal sealed class LoaderSettings
     {
     }

@@ -1,6 +1,8 @@
 namespace Podium.Loader.Models
 {
-    // Nothing reads the state yet; a new instance is the empty state.
+    /// <summary>
+    /// The loader's state, stored as JSON; a new instance is the empty state.
+    /// </summary>
     internal sealed class LoaderState
     {
     }

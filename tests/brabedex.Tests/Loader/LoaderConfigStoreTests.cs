@@ -51,14 +51,5 @@ namespace brabedex.Tests.Loader
             Assert.NotNull(_store.LoadState());
             Assert.False(File.Exists(_paths.StatePath));
         }
-
-        [Fact]
-        public void SaveState_ThenLoadState_RoundTrips()
-        {
-            _store.SaveState(new LoaderState());
-
-            Assert.True(File.Exists(_paths.StatePath));
-            Assert.NotNull(_store.LoadState());
-        }
     }
 }

@@ -179,7 +179,7 @@ namespace brabedex.Models.CubsModel.CubsObject.Geometry
     }
 
     /// <summary>
-    /// An edge of an MEP network. Nothing reads its content yet.
+    /// An edge of an MEP network.
     /// </summary>
     public class MepEdge
     {
