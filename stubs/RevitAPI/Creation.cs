@@ -133,10 +133,8 @@ namespace Autodesk.Revit.Creation
     {
         public CategorySet NewCategorySet() => new CategorySet();
 
-        public InstanceBinding NewInstanceBinding() => new InstanceBinding();
         public InstanceBinding NewInstanceBinding(CategorySet categorySet) => new InstanceBinding(categorySet);
 
-        public TypeBinding NewTypeBinding() => new TypeBinding();
         public TypeBinding NewTypeBinding(CategorySet categorySet) => new TypeBinding(categorySet);
     }
 }

@@ -63,22 +63,6 @@ namespace Autodesk.Revit.DB
         public Parameter get_Parameter(BuiltInParameter parameterId) =>
             _builtIns.FirstOrDefault(b => ((InternalDefinition)b.Definition).BuiltInParameter == parameterId);
 
-        public Parameter get_Parameter(Definition definition)
-        {
-            if (definition is InternalDefinition i) return get_Parameter(i.BuiltInParameter);
-            return Document.ParameterBindings.DefinitionsFor(this).Contains(definition) ? Bound(definition) : null;
-        }
-
-        public ParameterSet Parameters
-        {
-            get
-            {
-                var bound = Document.ParameterBindings.DefinitionsFor(this)
-                    .GroupBy(d => d.Name).Select(g => Bound(g.First()));
-                return new ParameterSet(_builtIns.Concat(bound));
-            }
-        }
-
         /// <summary>No element of the stand-in has view-dependent geometry; see the subclasses.</summary>
         public virtual BoundingBoxXYZ get_BoundingBox(View view) => null;
 
@@ -90,7 +74,7 @@ namespace Autodesk.Revit.DB
         {
             if (!_bound.TryGetValue(definition, out var p))
             {
-                p = new Parameter(this, definition, Parameter.StorageFor(definition.GetDataType()), false);
+                p = new Parameter(definition, Parameter.StorageFor(definition.GetDataType()), false);
                 _bound[definition] = p;
             }
             return p;
@@ -98,7 +82,7 @@ namespace Autodesk.Revit.DB
 
         internal Parameter AddBuiltIn(BuiltInParameter id, StorageType storage, bool isReadOnly, object value = null)
         {
-            var p = new Parameter(this, new InternalDefinition(id, storage), storage, isReadOnly, value);
+            var p = new Parameter(new InternalDefinition(id, storage), storage, isReadOnly, value);
             _builtIns.Add(p);
             return p;
         }
@@ -139,13 +123,13 @@ namespace Autodesk.Revit.DB
             _builtIns = new List<Parameter>();
             _bound = new Dictionary<Definition, Parameter>();
             foreach (var p in source._builtIns)
-                _builtIns.Add(new Parameter(this, p.Definition, p.StorageType, p.IsReadOnly, p.RawValue));
+                _builtIns.Add(new Parameter(p.Definition, p.StorageType, p.IsReadOnly, p.RawValue));
         }
 
         /// <summary>A parameter that the element's family defines (a family type's dimensions).</summary>
         internal Parameter AddFamilyParameter(string name, StorageType storage, object value = null)
         {
-            var p = new Parameter(this, new InternalDefinition(name, storage), storage, false, value);
+            var p = new Parameter(new InternalDefinition(name, storage), storage, false, value);
             _builtIns.Add(p);
             return p;
         }

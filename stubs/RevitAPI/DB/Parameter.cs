@@ -20,22 +20,17 @@ namespace Autodesk.Revit.DB
     {
         private object _value;
 
-        internal Parameter(Element element, Definition definition, StorageType storageType, bool isReadOnly, object value = null)
+        internal Parameter(Definition definition, StorageType storageType, bool isReadOnly, object value = null)
         {
-            Element = element;
             Definition = definition;
             StorageType = storageType;
             IsReadOnly = isReadOnly;
             _value = value;
         }
 
-        public Element Element { get; }
         public Definition Definition { get; }
         public StorageType StorageType { get; }
         public bool IsReadOnly { get; }
-        public bool HasValue => _value != null;
-        public Guid GUID => Definition is ExternalDefinition ext ? ext.GUID : throw new Autodesk.Revit.Exceptions.InvalidOperationException("The parameter is not a shared parameter.");
-        public ElementId Id => Definition is InternalDefinition i ? new ElementId(i.BuiltInParameter) : Definition?.ParameterElementId ?? ElementId.InvalidElementId;
 
         public bool Set(string value) => Store(StorageType.String, value);
         public bool Set(double value) => Store(StorageType.Double, value);
@@ -52,9 +47,6 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        /// <summary>Sets the value whether or not the parameter is read-only (the element's own updates).</summary>
-        internal void SetValue(object value) => _value = value;
-
         internal object RawValue => _value;
 
         public string AsString() => StorageType == StorageType.String ? (string)_value : null;
@@ -70,16 +62,6 @@ namespace Autodesk.Revit.DB
             if (id.StartsWith("autodesk.spec:spec.int", StringComparison.Ordinal) || id.StartsWith("autodesk.spec:spec.bool", StringComparison.Ordinal)) return StorageType.Integer;
             return StorageType.Double;
         }
-    }
-
-    public class ParameterSet : APIObject, IEnumerable
-    {
-        private readonly List<Parameter> _items;
-        internal ParameterSet(IEnumerable<Parameter> items) { _items = items.ToList(); }
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
-        public bool Contains(Parameter item) => _items.Contains(item);
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
     public abstract class Definition : APIObject
@@ -119,18 +101,16 @@ namespace Autodesk.Revit.DB
 
     public class ExternalDefinition : Definition
     {
-        internal ExternalDefinition(string name, ForgeTypeId dataType, Guid guid, DefinitionGroup ownerGroup, bool visible, string description, bool userModifiable)
+        internal ExternalDefinition(string name, ForgeTypeId dataType, Guid guid, bool visible, string description, bool userModifiable)
             : base(name, dataType)
         {
             GUID = guid;
-            OwnerGroup = ownerGroup;
             Visible = visible;
             Description = description;
             UserModifiable = userModifiable;
         }
 
         public Guid GUID { get; }
-        public DefinitionGroup OwnerGroup { get; }
         public bool Visible { get; }
         public string Description { get; }
         public bool UserModifiable { get; }
@@ -146,11 +126,11 @@ namespace Autodesk.Revit.DB
             _dataType = dataType;
         }
 
-        public string Name { get; set; }
-        public Guid? GUID { get; set; }
-        public bool Visible { get; set; } = true;
-        public string Description { get; set; } = string.Empty;
-        public bool UserModifiable { get; set; } = true;
+        public string Name { get; }
+        public Guid? GUID { get; }
+        public bool Visible { get; } = true;
+        public string Description { get; } = string.Empty;
+        public bool UserModifiable { get; } = true;
 
         public ForgeTypeId GetDataType() => _dataType;
 
@@ -180,7 +160,7 @@ namespace Autodesk.Revit.DB
                     bool visible = f.Length <= 6 || f[6] != "0";
                     string description = f.Length > 7 ? f[7] : string.Empty;
                     bool modifiable = f.Length <= 8 || f[8] != "0";
-                    group.Definitions.Add(new ExternalDefinition(f[2], new ForgeTypeId(f[3]), guid, group, visible, description, modifiable));
+                    group.Definitions.Add(new ExternalDefinition(f[2], new ForgeTypeId(f[3]), guid, visible, description, modifiable));
                 }
             }
         }
@@ -219,8 +199,6 @@ namespace Autodesk.Revit.DB
 
         internal DefinitionGroups(DefinitionFile file) { _file = file; }
 
-        public int Size => _groups.Count;
-
         public DefinitionGroup get_Item(string name) => _groups.FirstOrDefault(g => g.Name == name);
 
         public DefinitionGroup Create(string name)
@@ -248,7 +226,7 @@ namespace Autodesk.Revit.DB
         internal DefinitionGroup(DefinitionFile file, string name)
         {
             Name = name;
-            Definitions = new Definitions(file, this);
+            Definitions = new Definitions(file);
         }
 
         public string Name { get; }
@@ -258,16 +236,12 @@ namespace Autodesk.Revit.DB
     public class Definitions : APIObject, IEnumerable<Definition>
     {
         private readonly DefinitionFile _file;
-        private readonly DefinitionGroup _group;
         private readonly List<Definition> _items = new();
 
-        internal Definitions(DefinitionFile file, DefinitionGroup group)
+        internal Definitions(DefinitionFile file)
         {
             _file = file;
-            _group = group;
         }
-
-        public int Size => _items.Count;
 
         public Definition get_Item(string name) => _items.FirstOrDefault(d => d.Name == name);
 
@@ -277,7 +251,7 @@ namespace Autodesk.Revit.DB
             if (string.IsNullOrEmpty(options.Name)) throw new Autodesk.Revit.Exceptions.ArgumentException("The parameter name is empty.");
             if (_file.Groups.Any(g => g.Definitions.get_Item(options.Name) != null))
                 throw new Autodesk.Revit.Exceptions.ArgumentException("A parameter with this name already exists in the file.");
-            var definition = new ExternalDefinition(options.Name, options.GetDataType(), options.GUID ?? Guid.NewGuid(), _group,
+            var definition = new ExternalDefinition(options.Name, options.GetDataType(), options.GUID ?? Guid.NewGuid(),
                 options.Visible, options.Description, options.UserModifiable);
             _items.Add(definition);
             _file.Save();
@@ -298,18 +272,16 @@ namespace Autodesk.Revit.DB
     {
         internal ElementBinding(CategorySet categories) { Categories = categories ?? new CategorySet(); }
 
-        public CategorySet Categories { get; set; }
+        public CategorySet Categories { get; }
     }
 
     public class InstanceBinding : ElementBinding
     {
-        public InstanceBinding() : base(null) { }
         public InstanceBinding(CategorySet categories) : base(categories) { }
     }
 
     public class TypeBinding : ElementBinding
     {
-        public TypeBinding() : base(null) { }
         public TypeBinding(CategorySet categories) : base(categories) { }
     }
 
@@ -318,7 +290,7 @@ namespace Autodesk.Revit.DB
     /// the bound categories (instances for an InstanceBinding, types for a TypeBinding) has that
     /// parameter.
     /// </summary>
-    public class BindingMap : APIObject, IEnumerable
+    public class BindingMap : APIObject
     {
         private readonly Document _document;
         private readonly List<Entry> _entries = new();
@@ -333,14 +305,7 @@ namespace Autodesk.Revit.DB
 
         internal BindingMap(Document document) { _document = document; }
 
-        public int Size => _entries.Count;
-        public bool IsEmpty => _entries.Count == 0;
-
         public bool Contains(Definition definition) => _entries.Any(e => e.Definition == definition);
-
-        public Binding get_Item(Definition definition) => _entries.FirstOrDefault(e => e.Definition == definition)?.Binding;
-
-        public bool Insert(Definition definition, Binding binding) => Insert(definition, binding, GroupTypeId.Data);
 
         public bool Insert(Definition definition, Binding binding, ForgeTypeId groupTypeId)
         {
@@ -382,8 +347,6 @@ namespace Autodesk.Revit.DB
             _entries.Clear();
             _entries.AddRange(entries);
         }
-
-        public IEnumerator GetEnumerator() => _entries.Select(e => e.Definition).GetEnumerator();
     }
 
     public static class ParameterUtils
@@ -423,8 +386,5 @@ namespace Autodesk.Revit.DB
     public static class LabelUtils
     {
         public static string GetLabelFor(BuiltInParameter parameter) => BuiltIns.Label(parameter);
-
-        public static string GetLabelFor(BuiltInCategory category) =>
-            BuiltIns.Categories.FirstOrDefault(c => c.Id == category).Name ?? category.ToString();
     }
 }
