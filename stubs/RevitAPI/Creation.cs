@@ -20,7 +20,7 @@ namespace Autodesk.Revit.Creation
         public Room NewRoom(Level level, UV point)
         {
             CheckLevel(level);
-            var room = _document.AddElement(new Room(_document, level, point, NextNumber<Room>()));
+            var room = _document.AddElement(new Room(_document, level, NextNumber<Room>()));
             if (!IsEnclosed(level, point))
             {
                 _document.PendingFailures.Add(new FailureMessageAccessor(BuiltInFailures.RoomFailures.RoomNotEnclosed,
@@ -32,7 +32,7 @@ namespace Autodesk.Revit.Creation
         public Space NewSpace(Level level, UV point)
         {
             CheckLevel(level);
-            return _document.AddElement(new Space(_document, level, point, NextNumber<Space>()));
+            return _document.AddElement(new Space(_document, level, NextNumber<Space>()));
         }
 
         public RoomTag NewRoomTag(LinkElementId roomId, UV point, ElementId viewId)
@@ -41,7 +41,7 @@ namespace Autodesk.Revit.Creation
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The element is not a room.");
             var view = PlanView(viewId);
             var type = DefaultTagType(BuiltInCategory.OST_RoomTags);
-            return _document.AddElement(new RoomTag(_document, room, view.Id, point, type));
+            return _document.AddElement(new RoomTag(_document, room, view.Id, type));
         }
 
         public SpaceTag NewSpaceTag(Space space, UV point, View view)
@@ -50,7 +50,7 @@ namespace Autodesk.Revit.Creation
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The space is not in the document.");
             var plan = PlanView(view?.Id);
             var type = DefaultTagType(BuiltInCategory.OST_MEPSpaceTags);
-            return _document.AddElement(new SpaceTag(_document, space, plan.Id, point, type));
+            return _document.AddElement(new SpaceTag(_document, space, plan.Id, type));
         }
 
         public ModelCurveArray NewRoomBoundaryLines(SketchPlane sketchPlane, CurveArray curves, View view)
@@ -74,7 +74,7 @@ namespace Autodesk.Revit.Creation
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The curve is too short.");
             CheckSymbol(symbol);
             CheckLevel(level);
-            return _document.AddElement(new FamilyInstance(_document, symbol, level, new LocationCurve(curve), structuralType));
+            return _document.AddElement(new FamilyInstance(_document, symbol, level, new LocationCurve(curve)));
         }
 
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Level level, StructuralType structuralType)
@@ -82,7 +82,7 @@ namespace Autodesk.Revit.Creation
             if (location == null) throw new Autodesk.Revit.Exceptions.ArgumentNullException("location");
             CheckSymbol(symbol);
             CheckLevel(level);
-            return _document.AddElement(new FamilyInstance(_document, symbol, level, new LocationPoint(location), structuralType));
+            return _document.AddElement(new FamilyInstance(_document, symbol, level, new LocationPoint()));
         }
 
         private void CheckSymbol(FamilySymbol symbol)

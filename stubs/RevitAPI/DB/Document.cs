@@ -35,17 +35,13 @@ namespace Autodesk.Revit.DB
         public Autodesk.Revit.Creation.Document Create { get; }
         public Settings Settings { get; }
         public BindingMap ParameterBindings { get; }
-        public string Title { get; set; } = "Project1";
         public bool IsFamilyDocument => false;
         public bool IsModifiable => OpenTransaction != null;
-        public bool IsReadOnly => false;
 
         public View ActiveView => GetElement(_activeViewId) as View;
 
         public Element GetElement(ElementId id) =>
             id != null && _elements.TryGetValue(id.Value, out var e) ? e : null;
-
-        public ICollection<ElementId> Delete(ElementId elementId) => Delete(new List<ElementId> { elementId });
 
         /// <summary>Deletes the elements and those that depend on them (a level's views, a view's annotations ...).</summary>
         public ICollection<ElementId> Delete(ICollection<ElementId> elementIds)
@@ -201,19 +197,17 @@ namespace Autodesk.Revit.DB
 
     public class Category : APIObject
     {
-        internal Category(BuiltInCategory id, string name, CategoryType type, bool allowsBoundParameters)
+        internal Category(BuiltInCategory id, string name, bool allowsBoundParameters)
         {
             BuiltInCategory = id;
             Id = new ElementId(id);
             Name = name;
-            CategoryType = type;
             AllowsBoundParameters = allowsBoundParameters;
         }
 
         public ElementId Id { get; }
         public string Name { get; }
         public BuiltInCategory BuiltInCategory { get; }
-        public CategoryType CategoryType { get; }
         public bool AllowsBoundParameters { get; }
 
         public static Category GetCategory(Document document, BuiltInCategory categoryId) =>
@@ -231,15 +225,10 @@ namespace Autodesk.Revit.DB
 
         internal Categories()
         {
-            _items = BuiltIns.Categories.Select(c => new Category(c.Id, c.Name, c.Type, c.Bindable)).ToList();
+            _items = BuiltIns.Categories.Select(c => new Category(c.Id, c.Name, c.Bindable)).ToList();
         }
 
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
-
-        public Category get_Item(string name) => _items.FirstOrDefault(c => c.Name == name);
         public Category get_Item(BuiltInCategory categoryId) => _items.FirstOrDefault(c => c.BuiltInCategory == categoryId);
-        public bool Contains(string name) => get_Item(name) != null;
 
         internal Category Find(ElementId id) => id == null ? null : _items.FirstOrDefault(c => c.Id == id);
 
@@ -250,8 +239,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Category> _items = new();
 
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
         public bool Contains(Category item) => _items.Any(c => c.Id == item?.Id);
 
         public bool Insert(Category item)
@@ -264,21 +251,7 @@ namespace Autodesk.Revit.DB
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
-    public class ElementSet : APIObject, IEnumerable
+    public class ElementSet : APIObject
     {
-        private readonly List<Element> _items = new();
-
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
-        public bool Contains(Element item) => _items.Contains(item);
-
-        public bool Insert(Element item)
-        {
-            if (item == null || _items.Contains(item)) return false;
-            _items.Add(item);
-            return true;
-        }
-
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 }

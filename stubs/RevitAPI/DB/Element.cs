@@ -192,19 +192,17 @@ namespace Autodesk.Revit.DB
 
     public class FamilyInstance : Element
     {
-        internal FamilyInstance(Document document, FamilySymbol symbol, Level level, Location location, Autodesk.Revit.DB.Structure.StructuralType structuralType) : base(document)
+        internal FamilyInstance(Document document, FamilySymbol symbol, Level level, Location location) : base(document)
         {
             TypeId = symbol.Id;
             Category = symbol.Category;
             Name = symbol.Name;
             LevelId = level.Id;
             Location = location;
-            StructuralType = structuralType;
         }
 
         public FamilySymbol Symbol => Document.GetElement(TypeId) as FamilySymbol;
         public Location Location { get; }
-        public Autodesk.Revit.DB.Structure.StructuralType StructuralType { get; }
 
         /// <summary>Structural members carry their structural material; framing also its cross-section rotation.</summary>
         internal override void OnAdded()
@@ -220,11 +218,8 @@ namespace Autodesk.Revit.DB
 
     public class ParameterElement : Element
     {
-        private readonly Definition _definition;
-
         internal ParameterElement(Document document, Definition definition) : base(document)
         {
-            _definition = definition;
             Name = definition.Name;
         }
 

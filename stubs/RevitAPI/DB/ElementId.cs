@@ -6,8 +6,6 @@ namespace Autodesk.Revit.DB
 {
     public class APIObject : IDisposable
     {
-        public virtual bool IsReadOnly => false;
-
         public virtual void Dispose() { }
     }
 
@@ -44,13 +42,9 @@ namespace Autodesk.Revit.DB
         public LinkElementId(ElementId hostElementId)
         {
             HostElementId = hostElementId;
-            LinkInstanceId = ElementId.InvalidElementId;
-            LinkedElementId = ElementId.InvalidElementId;
         }
 
         public ElementId HostElementId { get; }
-        public ElementId LinkInstanceId { get; }
-        public ElementId LinkedElementId { get; }
 
         public void Dispose() { }
     }

@@ -2,7 +2,6 @@
 // classes the add-in creates or looks up (DirectShape, Level, Floor, Material, fill patterns,
 // filled regions, text notes, model curves).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -68,7 +67,6 @@ namespace Autodesk.Revit.DB
         public double Elevation
         {
             get => get_Parameter(BuiltInParameter.LEVEL_ELEV).AsDouble();
-            set => get_Parameter(BuiltInParameter.LEVEL_ELEV).Set(value);
         }
 
         public override string Name
@@ -98,12 +96,8 @@ namespace Autodesk.Revit.DB
         private SketchPlane(Document document, Level level) : base(document)
         {
             LevelId = level.Id;
-            Elevation = level.Elevation;
             Name = level.Name;
         }
-
-        /// <summary>Stand-in only: the height of the horizontal plane.</summary>
-        public double Elevation { get; }
 
         public static SketchPlane Create(Document document, ElementId levelId)
         {
@@ -190,7 +184,6 @@ namespace Autodesk.Revit.DB
         }
 
         public ElementId CategoryId { get; }
-        public string Title => Name;
     }
 
     public enum FillPatternTarget
@@ -216,9 +209,9 @@ namespace Autodesk.Revit.DB
             IsSolidFill = isSolidFill;
         }
 
-        public string Name { get; set; }
-        public FillPatternTarget Target { get; set; }
-        public FillPatternHostOrientation HostOrientation { get; set; }
+        public string Name { get; }
+        public FillPatternTarget Target { get; }
+        public FillPatternHostOrientation HostOrientation { get; }
         public bool IsSolidFill { get; }
 
         public void Dispose() { }
@@ -296,31 +289,22 @@ namespace Autodesk.Revit.DB
 
     public class TextNoteOptions : IDisposable
     {
-        public TextNoteOptions() : this(ElementId.InvalidElementId) { }
         public TextNoteOptions(ElementId typeId) { TypeId = typeId; }
 
-        public ElementId TypeId { get; set; }
+        public ElementId TypeId { get; }
         public HorizontalTextAlignment HorizontalAlignment { get; set; } = HorizontalTextAlignment.Left;
-        public double Rotation { get; set; }
 
         public void Dispose() { }
     }
 
     public class TextNote : Element
     {
-        private TextNote(Document document, ElementId viewId, XYZ position, string text, TextNoteOptions options) : base(document)
+        private TextNote(Document document, ElementId viewId, TextNoteOptions options) : base(document)
         {
             OwnerViewId = viewId;
-            Coord = position;
-            Text = text;
             TypeId = options.TypeId;
-            HorizontalAlignment = options.HorizontalAlignment;
             Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_TextNotes);
         }
-
-        public XYZ Coord { get; }
-        public string Text { get; set; }
-        public HorizontalTextAlignment HorizontalAlignment { get; }
 
         public static TextNote Create(Document document, ElementId viewId, XYZ position, string text, TextNoteOptions options)
         {
@@ -330,7 +314,7 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The options do not name a text note type.");
             if (string.IsNullOrEmpty(text))
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The text is empty.");
-            return document.AddElement(new TextNote(document, viewId, position, text, options));
+            return document.AddElement(new TextNote(document, viewId, options));
         }
     }
 
@@ -350,14 +334,10 @@ namespace Autodesk.Revit.DB
         internal override bool DependsOn(ISet<ElementId> deleted) => base.DependsOn(deleted) || deleted.Contains(SketchPlane.Id);
     }
 
-    public class ModelCurveArray : APIObject, IEnumerable
+    public class ModelCurveArray : APIObject
     {
         private readonly List<ModelCurve> _items = new();
 
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
-        public ModelCurve this[int index] => _items[index];
         public void Append(ModelCurve curve) => _items.Add(curve);
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 }

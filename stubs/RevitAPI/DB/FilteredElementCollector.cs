@@ -17,11 +17,6 @@ namespace Autodesk.Revit.DB
             _document = document ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException("document");
         }
 
-        public FilteredElementCollector(Document document, ElementId viewId) : this(document)
-        {
-            _filters.Add(e => e.OwnerViewId == ElementId.InvalidElementId || e.OwnerViewId == viewId);
-        }
-
         /// <summary>Elements of that class or a subclass of it.</summary>
         public FilteredElementCollector OfClass(Type type)
         {

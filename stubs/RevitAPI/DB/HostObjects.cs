@@ -11,9 +11,7 @@ namespace Autodesk.Revit.DB
 
     public class LocationPoint : Location
     {
-        internal LocationPoint(XYZ point) { Point = point; }
-
-        public XYZ Point { get; }
+        internal LocationPoint() { }
     }
 
     public class LocationCurve : Location
@@ -44,9 +42,9 @@ namespace Autodesk.Revit.DB
             MaterialId = materialId;
         }
 
-        public double Width { get; set; }
-        public MaterialFunctionAssignment Function { get; set; }
-        public ElementId MaterialId { get; set; }
+        public double Width { get; }
+        public MaterialFunctionAssignment Function { get; }
+        public ElementId MaterialId { get; }
     }
 
     public class CompoundStructure : APIObject
@@ -117,12 +115,11 @@ namespace Autodesk.Revit.DB
         private readonly double _height;
         private readonly double _offset;
 
-        private Wall(Document document, Curve curve, ElementId wallTypeId, ElementId levelId, double height, double offset, bool flip, bool structural) : base(document)
+        private Wall(Document document, Curve curve, ElementId wallTypeId, ElementId levelId, double height, double offset, bool structural) : base(document)
         {
             Location = new LocationCurve(curve);
             TypeId = wallTypeId;
             LevelId = levelId;
-            Flipped = flip;
             Structural = structural;
             Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_Walls);
             Name = document.GetElement(wallTypeId).Name;
@@ -133,7 +130,6 @@ namespace Autodesk.Revit.DB
         public Location Location { get; }
         public WallType WallType => Document.GetElement(TypeId) as WallType;
         public double Width => WallType.Width;
-        public bool Flipped { get; }
 
         /// <summary>Stand-in only: whether it was made as a structural wall.</summary>
         public bool Structural { get; }
@@ -151,7 +147,7 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The element is not a level.");
             if (height <= 0)
                 throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("height");
-            return document.AddElement(new Wall(document, curve, wallTypeId, levelId, height, offset, flip, structural));
+            return document.AddElement(new Wall(document, curve, wallTypeId, levelId, height, offset, structural));
         }
 
         internal override void OnAdded()

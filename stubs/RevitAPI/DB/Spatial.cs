@@ -10,30 +10,18 @@ namespace Autodesk.Revit.DB
         private readonly string _initialName;
         private readonly string _number;
 
-        internal SpatialElement(Document document, Level level, UV point, BuiltInCategory category, string name, string number) : base(document)
+        internal SpatialElement(Document document, Level level, BuiltInCategory category, string name, string number) : base(document)
         {
             LevelId = level.Id;
-            Location = new XYZ(point.U, point.V, level.Elevation);
             Category = document.Settings.Categories.get_Item(category);
             _initialName = name;
             _number = number;
         }
 
-        /// <summary>Stand-in for the element's LocationPoint: where it was placed.</summary>
-        public XYZ Location { get; }
-
-        public Level Level => Document.GetElement(LevelId) as Level;
-
         public override string Name
         {
             get => get_Parameter(BuiltInParameter.ROOM_NAME)?.AsString() ?? _initialName;
             set => get_Parameter(BuiltInParameter.ROOM_NAME).Set(value ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException("value"));
-        }
-
-        public string Number
-        {
-            get => get_Parameter(BuiltInParameter.ROOM_NUMBER).AsString();
-            set => get_Parameter(BuiltInParameter.ROOM_NUMBER).Set(value);
         }
 
         internal override void OnAdded()
@@ -47,18 +35,16 @@ namespace Autodesk.Revit.DB
 
     public class SpatialElementTag : Element
     {
-        internal SpatialElementTag(Document document, ElementId taggedId, ElementId viewId, UV point, FamilySymbol type, BuiltInCategory category) : base(document)
+        internal SpatialElementTag(Document document, ElementId taggedId, ElementId viewId, FamilySymbol type, BuiltInCategory category) : base(document)
         {
             TaggedLocalElementId = taggedId;
             OwnerViewId = viewId;
-            TagHeadPosition = new XYZ(point.U, point.V, 0);
             TypeId = type.Id;
             Category = document.Settings.Categories.get_Item(category);
             Name = type.Name;
         }
 
         public ElementId TaggedLocalElementId { get; }
-        public XYZ TagHeadPosition { get; }
 
         internal override bool DependsOn(ISet<ElementId> deleted) => base.DependsOn(deleted) || deleted.Contains(TaggedLocalElementId);
     }
@@ -68,8 +54,8 @@ namespace Autodesk.Revit.DB.Architecture
 {
     public class Room : SpatialElement
     {
-        internal Room(Document document, Level level, UV point, string number)
-            : base(document, level, point, BuiltInCategory.OST_Rooms, "Room", number) { }
+        internal Room(Document document, Level level, string number)
+            : base(document, level, BuiltInCategory.OST_Rooms, "Room", number) { }
 
         internal override void OnAdded()
         {
@@ -81,10 +67,8 @@ namespace Autodesk.Revit.DB.Architecture
 
     public class RoomTag : SpatialElementTag
     {
-        internal RoomTag(Document document, Room room, ElementId viewId, UV point, FamilySymbol type)
-            : base(document, room.Id, viewId, point, type, BuiltInCategory.OST_RoomTags) { }
-
-        public Room Room => Document.GetElement(TaggedLocalElementId) as Room;
+        internal RoomTag(Document document, Room room, ElementId viewId, FamilySymbol type)
+            : base(document, room.Id, viewId, type, BuiltInCategory.OST_RoomTags) { }
     }
 }
 
@@ -92,16 +76,14 @@ namespace Autodesk.Revit.DB.Mechanical
 {
     public class Space : SpatialElement
     {
-        internal Space(Document document, Level level, UV point, string number)
-            : base(document, level, point, BuiltInCategory.OST_MEPSpaces, "Space", number) { }
+        internal Space(Document document, Level level, string number)
+            : base(document, level, BuiltInCategory.OST_MEPSpaces, "Space", number) { }
     }
 
     public class SpaceTag : SpatialElementTag
     {
-        internal SpaceTag(Document document, Space space, ElementId viewId, UV point, FamilySymbol type)
-            : base(document, space.Id, viewId, point, type, BuiltInCategory.OST_MEPSpaceTags) { }
-
-        public Space Space => Document.GetElement(TaggedLocalElementId) as Space;
+        internal SpaceTag(Document document, Space space, ElementId viewId, FamilySymbol type)
+            : base(document, space.Id, viewId, type, BuiltInCategory.OST_MEPSpaceTags) { }
     }
 }
 

@@ -72,7 +72,7 @@ namespace Autodesk.Revit.DB
             set => SetUniqueName(value, e => e is View v && v.ViewType == ViewType);
         }
 
-        public bool IsTemplate { get; internal set; }
+        public bool IsTemplate { get; }
         public ElementId ViewTemplateId { get; set; } = ElementId.InvalidElementId;
         public bool AreAnnotationCategoriesHidden { get; set; }
         public Level GenLevel => Document.GetElement(LevelId) as Level;
