@@ -13,8 +13,6 @@ namespace Autodesk.Revit.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public class TransactionAttribute : Attribute
     {
-        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-
-        public TransactionMode Mode { get; }
+        public TransactionAttribute(TransactionMode mode) { }
     }
 }

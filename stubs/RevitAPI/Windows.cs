@@ -16,7 +16,6 @@ namespace Autodesk.Windows
 
     public class RibbonTab
     {
-        public string Id { get; set; }
         public string Name { get; set; }
         public string Title { get; set; }
     }

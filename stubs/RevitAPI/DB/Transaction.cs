@@ -25,21 +25,9 @@ namespace Autodesk.Revit.DB
         private (SortedDictionary<long, Element>, long, List<BindingMap.Entry>) _snapshot;
         private TransactionStatus _status = TransactionStatus.Uninitialized;
 
-        public Transaction(Document document) : this(document, string.Empty) { }
-
         public Transaction(Document document, string name)
         {
             _document = document ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException("document");
-            Name = name;
-        }
-
-        public string Name { get; private set; }
-        public string GetName() => Name;
-
-        public TransactionStatus Start(string name)
-        {
-            Name = name;
-            return Start();
         }
 
         public TransactionStatus Start()
@@ -99,15 +87,11 @@ namespace Autodesk.Revit.DB
     public class FailureHandlingOptions : IDisposable
     {
         private IFailuresPreprocessor _preprocessor;
-        private bool _clearAfterRollback;
-        private bool _delayedMiniWarnings = true;
 
         public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { _preprocessor = preprocessor; return this; }
         public IFailuresPreprocessor GetFailuresPreprocessor() => _preprocessor;
-        public FailureHandlingOptions SetClearAfterRollback(bool clearAfterRollback) { _clearAfterRollback = clearAfterRollback; return this; }
-        public bool GetClearAfterRollback() => _clearAfterRollback;
-        public FailureHandlingOptions SetDelayedMiniWarnings(bool delayedMiniWarnings) { _delayedMiniWarnings = delayedMiniWarnings; return this; }
-        public bool GetDelayedMiniWarnings() => _delayedMiniWarnings;
+        public FailureHandlingOptions SetClearAfterRollback(bool clearAfterRollback) => this;
+        public FailureHandlingOptions SetDelayedMiniWarnings(bool delayedMiniWarnings) => this;
 
         internal FailureHandlingOptions Copy() => (FailureHandlingOptions)MemberwiseClone();
 

@@ -32,7 +32,6 @@ namespace Autodesk.Revit.UI
         public ExternalCommandData(Document document) : this(new UIApplication(document)) { }
 
         public UIApplication Application { get; }
-        public View View => Application.ActiveUIDocument?.ActiveView;
     }
 
     public class UIApplication : System.IDisposable
@@ -60,7 +59,6 @@ namespace Autodesk.Revit.UI
         /// <summary>Opens the view and makes it active; not allowed while a transaction is open.</summary>
         public View ActiveView
         {
-            get => Document.ActiveView;
             set
             {
                 if (value == null || Document.GetElement(value.Id) != value)

@@ -33,10 +33,8 @@ namespace Autodesk.Revit.UI
             if (string.IsNullOrEmpty(tabName)) throw new Autodesk.Revit.Exceptions.ArgumentException("The tab name is empty.");
             if (_panels.ContainsKey(tabName)) throw new Autodesk.Revit.Exceptions.ArgumentException($"A tab named '{tabName}' already exists.");
             _panels[tabName] = new List<RibbonPanel>();
-            Autodesk.Windows.ComponentManager.Ribbon.Tabs.Add(new Autodesk.Windows.RibbonTab { Id = tabName, Name = tabName, Title = tabName });
+            Autodesk.Windows.ComponentManager.Ribbon.Tabs.Add(new Autodesk.Windows.RibbonTab { Name = tabName, Title = tabName });
         }
-
-        public List<RibbonPanel> GetRibbonPanels() => GetRibbonPanels(AddInsTab);
 
         public List<RibbonPanel> GetRibbonPanels(string tabName) =>
             _panels.TryGetValue(tabName, out var panels) ? panels.ToList() : throw new Autodesk.Revit.Exceptions.ArgumentException($"There is no tab named '{tabName}'.");
@@ -52,20 +50,13 @@ namespace Autodesk.Revit.UI
         internal RibbonPanel(string name)
         {
             Name = name;
-            Title = name;
         }
 
-        public string Name { get; set; }
-        public string Title { get; set; }
-        public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
+        public string Name { get; }
 
         public RibbonItem AddItem(RibbonItemData itemData) => Add(itemData);
 
         public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2) => new List<RibbonItem> { Add(item1), Add(item2) };
-
-        public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2, RibbonItemData item3) =>
-            new List<RibbonItem> { Add(item1), Add(item2), Add(item3) };
 
         public IList<RibbonItem> GetItems() => _items.ToList();
 
@@ -86,15 +77,12 @@ namespace Autodesk.Revit.UI
 
     public abstract class RibbonItemData
     {
-        private ContextualHelp _help;
-
         protected RibbonItemData(string name) { Name = name; }
 
         public string Name { get; }
         public string ToolTip { get; set; }
 
-        public void SetContextualHelp(ContextualHelp contextualHelp) => _help = contextualHelp;
-        public ContextualHelp GetContextualHelp() => _help;
+        public void SetContextualHelp(ContextualHelp contextualHelp) { }
     }
 
     public abstract class ButtonData : RibbonItemData
@@ -106,13 +94,9 @@ namespace Autodesk.Revit.UI
             ClassName = className;
         }
 
-        public string Text { get; set; }
-        public string AssemblyName { get; set; }
-        public string ClassName { get; set; }
-
-        /// <summary>A WPF ImageSource in Revit; the stand-in builds without WPF, so any object.</summary>
-        public object LargeImage { get; set; }
-        public object Image { get; set; }
+        public string Text { get; }
+        public string AssemblyName { get; }
+        public string ClassName { get; }
     }
 
     public class PushButtonData : ButtonData
@@ -123,23 +107,13 @@ namespace Autodesk.Revit.UI
 
     public class RibbonItem
     {
-        private ContextualHelp _help;
-
         internal RibbonItem(RibbonItemData data)
         {
             Name = data.Name;
-            ToolTip = data.ToolTip;
-            _help = data.GetContextualHelp();
         }
 
         public string Name { get; }
         public string ItemText { get; set; }
-        public string ToolTip { get; set; }
-        public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
-
-        public void SetContextualHelp(ContextualHelp contextualHelp) => _help = contextualHelp;
-        public ContextualHelp GetContextualHelp() => _help;
     }
 
     public class RibbonButton : RibbonItem
@@ -147,13 +121,10 @@ namespace Autodesk.Revit.UI
         internal RibbonButton(ButtonData data) : base(data)
         {
             ItemText = data.Text;
-            LargeImage = data.LargeImage;
-            Image = data.Image;
         }
 
         /// <summary>A WPF ImageSource in Revit; the stand-in builds without WPF, so any object.</summary>
         public object LargeImage { get; set; }
-        public object Image { get; set; }
     }
 
     public class PushButton : RibbonButton
@@ -180,11 +151,6 @@ namespace Autodesk.Revit.UI
     {
         public ContextualHelp(ContextualHelpType helpType, string helpPath)
         {
-            HelpType = helpType;
-            HelpPath = helpPath;
         }
-
-        public ContextualHelpType HelpType { get; }
-        public string HelpPath { get; set; }
     }
 }
