@@ -25,11 +25,6 @@ namespace Autodesk.Revit.DB
 
     public class Point : GeometryObject
     {
-        private Point(XYZ coord) { Coord = coord; }
-
-        public XYZ Coord { get; }
-
-        public static Point Create(XYZ coord) => new Point(coord);
     }
 
     public class Plane
@@ -72,10 +67,6 @@ namespace Autodesk.Revit.DB
         {
             _items = points.Select(p => new IntersectionResult(p)).ToList();
         }
-
-        public int Size => _items.Count;
-
-        public IntersectionResult this[int index] => _items[index];
 
         public IEnumerator<IntersectionResult> GetEnumerator() => _items.GetEnumerator();
 

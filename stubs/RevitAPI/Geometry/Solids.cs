@@ -43,12 +43,7 @@ namespace Autodesk.Revit.DB
     {
         public SolidOptions(ElementId materialId, ElementId graphicsStyleId)
         {
-            MaterialId = materialId;
-            GraphicsStyleId = graphicsStyleId;
         }
-
-        public ElementId MaterialId { get; set; }
-        public ElementId GraphicsStyleId { get; set; }
     }
 
     public static class GeometryCreationUtilities

@@ -28,11 +28,9 @@ namespace Autodesk.Revit.DB
         {
             if (outerLoopVertices == null) throw new RevitExceptions.ArgumentNullException("outerLoopVertices is null.");
             Vertices = outerLoopVertices.ToList();
-            MaterialId = materialId;
         }
 
         internal List<XYZ> Vertices { get; }
-        internal ElementId MaterialId { get; }
     }
 
     public class TessellatedShapeBuilderResult
