@@ -1,6 +1,6 @@
 // Stand-in for Revit's API (Autodesk.Revit.DB.Architecture / .Mechanical), written from the
-// add-in's callers: rooms and spaces with their tags; plus the namespaces the add-in imports without
-// using a type from them.
+// add-in's callers: rooms and spaces with their tags; plus the one namespace the add-in imports
+// without using a type from it (Structure.StructuralSections).
 using System.Collections.Generic;
 
 namespace Autodesk.Revit.DB
@@ -87,18 +87,8 @@ namespace Autodesk.Revit.DB.Mechanical
     }
 }
 
-// Namespaces the add-in imports but uses no type of: a placeholder keeps each one in existence.
-namespace Autodesk.Revit.DB.Structure
-{
-    internal static class NamespacePlaceholder { }
-}
-
+// A namespace the add-in imports but uses no type of: a placeholder keeps it in existence.
 namespace Autodesk.Revit.DB.Structure.StructuralSections
-{
-    internal static class NamespacePlaceholder { }
-}
-
-namespace Autodesk.Revit.DB.Electrical
 {
     internal static class NamespacePlaceholder { }
 }
