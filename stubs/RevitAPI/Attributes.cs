@@ -7,7 +7,6 @@ namespace Autodesk.Revit.Attributes
     public enum TransactionMode
     {
         Manual,
-        ReadOnly,
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -191,8 +191,6 @@ namespace Autodesk.Revit.DB
         Invalid,
         Model,
         Annotation,
-        Internal,
-        AnalyticalModel,
     }
 
     public class Category : APIObject

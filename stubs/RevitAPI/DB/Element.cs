@@ -235,6 +235,5 @@ namespace Autodesk.Revit.DB.Structure
         Brace,
         Column,
         Footing,
-        UnknownFraming,
     }
 }

@@ -189,14 +189,11 @@ namespace Autodesk.Revit.DB
     public enum FillPatternTarget
     {
         Drafting,
-        Model,
     }
 
     public enum FillPatternHostOrientation
     {
         ToView,
-        ToHost,
-        AsInherited,
     }
 
     public class FillPattern : IDisposable
@@ -284,7 +281,6 @@ namespace Autodesk.Revit.DB
     {
         Left,
         Center,
-        Right,
     }
 
     public class TextNoteOptions : IDisposable

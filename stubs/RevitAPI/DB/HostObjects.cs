@@ -25,12 +25,6 @@ namespace Autodesk.Revit.DB
     {
         None,
         Structure,
-        Substrate,
-        Insulation,
-        Finish1,
-        Finish2,
-        Membrane,
-        StructuralDeck,
     }
 
     public class CompoundStructureLayer : APIObject
@@ -95,10 +89,7 @@ namespace Autodesk.Revit.DB
 
     public enum WallKind
     {
-        Unknown = -1,
         Basic,
-        Curtain,
-        Stacked,
     }
 
     public class WallType : HostObjAttributes

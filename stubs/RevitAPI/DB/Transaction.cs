@@ -13,9 +13,6 @@ namespace Autodesk.Revit.DB
         Started,
         RolledBack,
         Committed,
-        Pending,
-        Error,
-        Proceed,
     }
 
     public class Transaction : IDisposable
@@ -107,8 +104,6 @@ namespace Autodesk.Revit.DB
     {
         Continue,
         ProceedWithRollBack,
-        ProceedWithCommit,
-        WaitForUserInput,
     }
 
     public enum FailureSeverity
@@ -116,7 +111,6 @@ namespace Autodesk.Revit.DB
         None,
         Warning,
         Error,
-        DocumentCorruption,
     }
 
     public class FailuresAccessor : IDisposable

@@ -10,10 +10,6 @@ namespace Autodesk.Revit.DB
     {
         Invalid,
         ThreeDimensional,
-        Drafting,
-        Section,
-        Elevation,
-        Legend,
         StructuralPlan,
         FloorPlan,
         AreaPlan,
@@ -27,11 +23,7 @@ namespace Autodesk.Revit.DB
         EngineeringPlan,
         AreaPlan,
         CeilingPlan,
-        Elevation,
-        Section,
         ThreeD,
-        DraftingView,
-        Legend,
     }
 
     public class ViewFamilyType : ElementType
@@ -162,10 +154,6 @@ namespace Autodesk.Revit.DB
     public enum PlanViewPlane
     {
         TopClipPlane,
-        CutPlane,
-        BottomClipPlane,
-        UnderlayBottom,
-        ViewDepthPlane,
     }
 
     /// <summary>Nothing reads a view range back, so it keeps no offsets.</summary>

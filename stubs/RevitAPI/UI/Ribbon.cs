@@ -143,8 +143,6 @@ namespace Autodesk.Revit.UI
     {
         None,
         Url,
-        ChmFile,
-        ContextId,
     }
 
     public class ContextualHelp
