@@ -7,14 +7,11 @@ namespace Autodesk.Revit.Attributes
     public enum TransactionMode
     {
         Manual,
-        ReadOnly,
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class TransactionAttribute : Attribute
     {
-        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-
-        public TransactionMode Mode { get; }
+        public TransactionAttribute(TransactionMode mode) { }
     }
 }

@@ -10,10 +10,6 @@ namespace Autodesk.Revit.DB
     {
         Invalid,
         ThreeDimensional,
-        Drafting,
-        Section,
-        Elevation,
-        Legend,
         StructuralPlan,
         FloorPlan,
         AreaPlan,
@@ -27,11 +23,7 @@ namespace Autodesk.Revit.DB
         EngineeringPlan,
         AreaPlan,
         CeilingPlan,
-        Elevation,
-        Section,
         ThreeD,
-        DraftingView,
-        Legend,
     }
 
     public class ViewFamilyType : ElementType
@@ -72,7 +64,7 @@ namespace Autodesk.Revit.DB
             set => SetUniqueName(value, e => e is View v && v.ViewType == ViewType);
         }
 
-        public bool IsTemplate { get; internal set; }
+        public bool IsTemplate { get; }
         public ElementId ViewTemplateId { get; set; } = ElementId.InvalidElementId;
         public bool AreAnnotationCategoriesHidden { get; set; }
         public Level GenLevel => Document.GetElement(LevelId) as Level;
@@ -162,10 +154,6 @@ namespace Autodesk.Revit.DB
     public enum PlanViewPlane
     {
         TopClipPlane,
-        CutPlane,
-        BottomClipPlane,
-        UnderlayBottom,
-        ViewDepthPlane,
     }
 
     /// <summary>Nothing reads a view range back, so it keeps no offsets.</summary>
