@@ -104,9 +104,9 @@ namespace brabedex.Dtos
 
         public Vector3 FindGlobalPlacement(Guid elementId)
         {
-            // Composes the element's own placement first, then each ancestor's. For
-            // element→storey→building the result is element * storey * building, which is the
-            // reverse of the order FindRelativeTransform builds.
+            // Each ancestor's placement is put in front of the result, so for
+            // element→storey→building it is building * storey * element, the order
+            // FindRelativeTransform builds.
             Transform result = Transform.Identity;
             while (TryFindParentId(elementId, "isDecomposedBy", out _, out Relationship rel))
             {
@@ -114,13 +114,12 @@ namespace brabedex.Dtos
                     break;
 
                 JObject facets = rel.DynamicFacets;
-                // Every isDecomposedBy link on the path must carry placement.value facets, or this
-                // line fails.
-                Plane3d plane = facets["placement"]["value"].ToObject<Plane3d>();
+                // A link without placement.value facets counts as the world XY plane.
+                Plane3d plane = facets?["placement"]?["value"]?.ToObject<Plane3d>() ?? Plane3d.WorldXY;
 
                 Transform localTransform = Transform.FromPlane3D(plane);
 
-                result *= localTransform;
+                result = localTransform * result;
 
                 elementId = rel.SourceId;
             }
@@ -140,9 +139,8 @@ namespace brabedex.Dtos
                     break;
 
                 JObject facets = rel.DynamicFacets;
-                // A link with no facets at all counts as the world XY plane. Facets that are
-                // present but lack placement are not handled here.
-                Plane3d plane = facets == null ? Plane3d.WorldXY : facets["placement"]["value"].ToObject<Plane3d>();
+                // A link without placement.value facets counts as the world XY plane.
+                Plane3d plane = facets?["placement"]?["value"]?.ToObject<Plane3d>() ?? Plane3d.WorldXY;
 
                 Transform localTransform = Transform.FromPlane3D(plane);
                 transformsGoingUp.Add(localTransform);
@@ -358,7 +356,7 @@ namespace brabedex.Dtos
                 {
                     var bsc2 = GetUnparentedElements();
                     orderedElements = bsc2;
-                    queue = bsc2;
+                    queue = new List<CubsObject.CubsObject>(bsc2);
 
                 }
             }
