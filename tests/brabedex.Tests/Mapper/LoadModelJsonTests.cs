@@ -38,7 +38,7 @@ namespace brabedex.Tests.Mapper
         {
             CubsModel model = Read("building-view.json");
             Assert.Equal("BuildingView", Kind(model));
-            Assert.Equal(8, model.Elements.Count);
+            Assert.Equal(9, model.Elements.Count);
 
             // Without a site model the command maps in the JSON's own coordinates.
             _mapper.MapCubsToRevit(model, Mapping(), (CubsTransform)null, true, true, false);
@@ -54,9 +54,12 @@ namespace brabedex.Tests.Mapper
             Assert.Equal(new[] { "Level 01", "Level 02", "Open Office 01 (Spatial Volume)" },
                 shapes.Where(s => s.Category.Name == "Generic Models").Select(s => s.Name).OrderBy(n => n));
 
-            var column = Assert.Single(shapes, s => s.Category.Name == "Structural Columns");
-            Assert.Equal("precastRCColumn", column.LookupParameter("Podium Product Type").AsString());
-            AssertBox(column, (9.8, 5.8, 0), (10.2, 6.2, 3.5));
+            var columns = shapes.Where(s => s.Category.Name == "Structural Columns").ToList();
+            Assert.Equal(2, columns.Count);
+            Assert.Equal("precastRCColumn", columns[0].LookupParameter("Podium Product Type").AsString());
+            AssertBox(columns[0], (9.8, 5.8, 0), (10.2, 6.2, 3.5));
+            // A round column on Level 02 whose negative depth hangs it down to Level 01.
+            AssertBox(columns[1], (4.8, 4.8, 0), (5.2, 5.2, 3.5));
 
             var slab = Assert.Single(shapes, s => s.Category.Name == "Floors");
             Assert.Equal("CUBS", slab.LookupParameter("Podium Source").AsString());

@@ -439,15 +439,9 @@ namespace brabedex.Services.Mapper.Factory
                     // Fewer than three distinct points give no area, so the face is skipped.
                     if (facePoints.Count < 3) continue;
 
-                    // Fan triangulation
-                    for (var k = 1; k < facePoints.Count - 1; k++)
-                    {
-                        // Fan from point 0: n points give n-2 triangles; for example, 5 points
-                        // give (0,1,2), (0,2,3), (0,3,4). The fan matches the face only for convex
-                        // outlines.
-                        var triangle = new List<XYZ> { facePoints[0], facePoints[k], facePoints[k + 1] };
-                        builder.AddFace(new TessellatedFace(triangle, material.Id));
-                    }
+                    // The outline goes in as one face and the builder triangulates it, so an
+                    // outline that is not convex, such as an L, keeps its shape.
+                    builder.AddFace(new TessellatedFace(facePoints, material.Id));
                 }
 
                 builder.CloseConnectedFaceSet();
@@ -777,7 +771,7 @@ namespace brabedex.Services.Mapper.Factory
                     case GeometryType.Arc2d:
                     // Arc2d -> Revit Arc conversion is centralized in Arc2d.ToRevit(...).
                     var arc2D = tCurve.Value as Arc2d;
-                    var arcs = arc2D.ToRevit(parentTransform, cubsUnit);
+                    var arcs = arc2D.ToRevit(t, cubsUnit);
                     if (arcs.Count > 1)
                     {
                         foreach (var revArc in arcs)

@@ -47,7 +47,7 @@ namespace brabedex.Models.CubsModel.CubsObject.Geometry.Converters
     public class TGeometryConverter : JsonConverter
     {
         public override bool CanConvert(System.Type t) => t == typeof(TGeometry);
-        public static readonly UGeometryConverter Singleton = new UGeometryConverter();
+        public static readonly TGeometryConverter Singleton = new TGeometryConverter();
 
         /// <summary>
         /// Set this to false as we are not implementing custom WriteJson logic
