@@ -124,9 +124,8 @@ namespace brabedex.Utils
         }
 
         /// <summary>
-        /// Averages edge midpoints weighted by edge length. The loop stops at Size - 1, so the last
-        /// curve is left out. For the square 0..2 listed bottom, right, top, left, the sum is 2·(4,
-        /// 3) over length 6, giving (4/3, 1).
+        /// Averages edge midpoints weighted by edge length, over every curve. For the square 0..2
+        /// listed bottom, right, top, left, the sum is 2·(4, 4) over length 8, giving (1, 1).
         /// </summary>
         private static XYZ ComputeWeightedCenter(CurveArray crvArr)
         {
@@ -136,7 +135,7 @@ namespace brabedex.Utils
             double totalLength = 0;
             XYZ weightedSum = XYZ.Zero;
 
-            for (int i = 0; i < crvArr.Size - 1; i++)
+            for (int i = 0; i < crvArr.Size; i++)
             {
                 Curve curve = crvArr[i];
                 XYZ midpoint = curve.Evaluate(0.5, true); // Calculate midpoint between two points

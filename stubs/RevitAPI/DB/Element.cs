@@ -113,7 +113,7 @@ namespace Autodesk.Revit.DB
                 yield return BuiltInParameter.ROOM_NUMBER;
                 yield return BuiltInParameter.ROOM_LEVEL_ID;
             }
-            if (c == BuiltInCategory.OST_Rooms) yield return BuiltInParameter.ROOM_HEIGHT;
+            if (c == BuiltInCategory.OST_Rooms) yield return BuiltInParameter.ROOM_UPPER_OFFSET;
             if (c == BuiltInCategory.OST_Levels) yield return BuiltInParameter.LEVEL_ELEV;
         }
 

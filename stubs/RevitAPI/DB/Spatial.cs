@@ -61,7 +61,7 @@ namespace Autodesk.Revit.DB.Architecture
         {
             base.OnAdded();
             // Revit's default limit offset: 8'.
-            AddBuiltIn(BuiltInParameter.ROOM_HEIGHT, StorageType.Double, false, 8.0);
+            AddBuiltIn(BuiltInParameter.ROOM_UPPER_OFFSET, StorageType.Double, false, 8.0);
         }
     }
 

@@ -27,14 +27,14 @@ namespace brabedex.Tests.Family
         /// <summary>A point of the building, in metres, placed on the site, in feet.</summary>
         private static XYZ OnSite(double x, double y, double z) => new XYZ(x + 35, y + 20, z) * Feet;
 
-        private static Document Generate(GenerationDiscipline discipline)
+        private static Document Generate(GenerationDiscipline discipline, Document doc = null)
         {
             var data = Path.Combine(AppContext.BaseDirectory, "Data");
             CubsModel Read(string file) => JsonConvert.DeserializeObject<ModelDto>(File.ReadAllText(Path.Combine(data, file))).Data;
             var config = JsonConvert.DeserializeObject<MapperConfig>(File.ReadAllText(Path.Combine(data, "family-mapper-config.json")));
             var mapping = config.MappingItems.ToDictionary(i => (i.FromType.Type, i.FromType.Nature));
 
-            var doc = new Document();
+            doc ??= new Document();
             new MapperService(new UIDocument(doc)).MapCubsToRevitFamily(Read("family-building.json"), mapping, Read("family-site.json"), true, true, discipline);
             return doc;
         }
@@ -127,6 +127,22 @@ namespace brabedex.Tests.Family
             // The slab hangs below its storey's plane, so its top is at the level.
             Assert.Equal(0, floor.get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM).AsDouble(), 9);
             Assert.Equal("CUBS", Text(floor, "Podium Source"));
+        }
+
+        [Fact]
+        public void Spatial_TheRoomIsTaggedOnceOnItsStoreysFloorPlan_NotOnACeilingPlanOfTheSameName()
+        {
+            // As in a default project, a ceiling plan of the ground level carries the storey's name.
+            var doc = new Document();
+            var ceilingType = All<ViewFamilyType>(doc).Single(t => t.ViewFamily == ViewFamily.CeilingPlan);
+            ViewPlan.Create(doc, ceilingType.Id, LevelAt(doc, 0).Id).Name = "Level 01";
+
+            Generate(GenerationDiscipline.Spatial, doc);
+
+            var tag = Assert.Single(All<Autodesk.Revit.DB.Architecture.RoomTag>(doc));
+            var plan = (ViewPlan)doc.GetElement(tag.OwnerViewId);
+            Assert.Equal(ViewType.FloorPlan, plan.ViewType);
+            Assert.Equal(LevelAt(doc, 0).Id, plan.GenLevel.Id);
         }
 
         [Fact]

@@ -174,10 +174,11 @@ namespace brabedex.Services.Mapper.Factory
 
                 // 1. Preferred names in order
                 string[] preferred = { "Room Name", "Rooms", "Room Department", "Room Number", "Schema 1" };
-                // Selection follows collector order, not the order of this list. The first scheme
-                // whose name equals any listed name (case-insensitive) wins. With no match, the
-                // first room scheme found is used.
-                var selected = schemes.FirstOrDefault(s => preferred.Any(p => s.Name.Equals(p, StringComparison.OrdinalIgnoreCase)))
+                // Selection follows the order of this list: the scheme named (case-insensitive) by
+                // the earliest listed name wins. With no match, the first room scheme found is
+                // used.
+                var selected = preferred.Select(p => schemes.FirstOrDefault(s => s.Name.Equals(p, StringComparison.OrdinalIgnoreCase)))
+                                   .FirstOrDefault(s => s != null)
                                ?? schemes.FirstOrDefault();
 
                 if (selected == null) return;
@@ -274,7 +275,7 @@ namespace brabedex.Services.Mapper.Factory
             try
             {
                 // Keine diagonale Schraffur: immer Solid fill explizit setzen.
-                ElementId solidPatternId = GetBuiltInFillPatternId(FillPatternTarget.Drafting, FillPatternHostOrientation.ToView, "Solid fill");
+                ElementId solidPatternId = GetBuiltInFillPatternId(FillPatternTarget.Drafting, FillPatternHostOrientation.ToView, "<Solid fill>");
                 if (solidPatternId != ElementId.InvalidElementId)
                 {
                     dup.ForegroundPatternId = solidPatternId;
@@ -480,9 +481,10 @@ namespace brabedex.Services.Mapper.Factory
             StyleValue style = TryGetSpatialStyle(cubsObject);
 
             // Rooms/Spaces-Plan: Grenzlinien per SketchPlane einfügen (API)
-            try { RvtDocument.Create.NewRoomBoundaryLines(sketchPlane, outline, planView); } catch { }
+            try { RvtDocument.Create.NewRoomBoundaryLines(sketchPlane, outline, planView); }
+            catch (Exception ex) { Logger.Warn(ex, $"[Spatial] Boundary lines failed for {cubsObject.Name ?? cubsObject.Id.ToString()}"); }
 
-            if (category.Name == "Rooms")
+            if (category.BuiltInCategory == BuiltInCategory.OST_Rooms)
             {
                 // NewRoom picks up the boundaries enclosing the given point, so the center must
                 // lie inside the outline for the room to be bounded by it.
@@ -494,15 +496,14 @@ namespace brabedex.Services.Mapper.Factory
                 // Room height from CUBS geometry (Extrusion depth)
                 try
                 {
-                    // The height is the extrusion depth, already in internal units. It is set only
-                    // when the parameter is writable.
-                    Parameter roomHeightParam = room.get_Parameter(BuiltInParameter.ROOM_HEIGHT);
+                    // The height is the extrusion depth, already in internal units, set as the limit
+                    // offset above the room's own level. It is set only when the parameter is
+                    // writable.
+                    Parameter roomHeightParam = room.get_Parameter(BuiltInParameter.ROOM_UPPER_OFFSET);
                     if (roomHeightParam != null && !roomHeightParam.IsReadOnly)
                         roomHeightParam.Set(geoData.Height);
                 }
                 catch { }
-
-                RvtDocument.Create.NewRoomTag(new LinkElementId(room.Id), centerPoint, planView.Id);
 
                 // Plan-Shading (WYSIWYG) NUR im Plan. 3D ist KEIN Trigger für Filled Regions!
                 CreatePlanFilledRegion(planView, outline, style);
@@ -517,7 +518,7 @@ namespace brabedex.Services.Mapper.Factory
                 Logger.Info($"[Spatial] ✅ Room created: {room.Name} | level={level.Name} | plan={planView.Name}");
                 return room;
             }
-            else if (category.Name == "Spaces")
+            else if (category.BuiltInCategory == BuiltInCategory.OST_MEPSpaces)
             {
                 Space space = RvtDocument.Create.NewSpace(level, centerPoint);
                 if (space == null) return null;
@@ -529,8 +530,6 @@ namespace brabedex.Services.Mapper.Factory
                 CreateSpatialTagOrFallbackText(planView, space, centerPoint, space.Name);
 
                 CreateSpatialVolumeDirectShape(cubsObject, geoData, null);
-
-                RvtDocument.Create.NewSpaceTag(space, centerPoint, planView);
 
                 return space;
             }
@@ -621,8 +620,8 @@ namespace brabedex.Services.Mapper.Factory
             }).ToList();
 
             // The center is taken from the transformed points, so it is in Revit internal units on
-            // the XY plane.
-            UV centerPoint = new UV(outlinePoints.Average(p => p.X), outlinePoints.Average(p => p.Y));
+            // the XY plane. The closing point repeats the first and is left out.
+            UV centerPoint = new UV(outlinePoints.Skip(1).Average(p => p.X), outlinePoints.Skip(1).Average(p => p.Y));
 
             var outline = new CurveArray();
             // The loop is closed, so Count - 1 segments cover every edge including the closing

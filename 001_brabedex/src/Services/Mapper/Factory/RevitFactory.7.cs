@@ -137,11 +137,13 @@ namespace brabedex.Services.Mapper.Factory
                 .Cast<ViewPlan>()
                 .ToList();
 
-            // The name match accepts any non-template plan view. The level fallback only accepts
-            // floor plans.
+            // Both matches only accept floor plans of this level, so a ceiling plan or a plan of
+            // another level that shares the storey's name is not taken.
             var plan =
-                // 1) Prefer a non-template plan with the same NAME
+                // 1) Prefer a non-template floor plan of this level with the same NAME
                 existingPlans.FirstOrDefault(p => !p.IsTemplate &&
+                                                  p.ViewType == ViewType.FloorPlan &&
+                                                  p.GenLevel?.Id == level.Id &&
                                                   string.Equals(p.Name, cubsObject.Name,
                                                       StringComparison.OrdinalIgnoreCase))
                 // 2) Else a non-template plan that already uses this LEVEL

@@ -654,10 +654,10 @@ namespace brabedex.Services.Mapper.Factory
         }
         
         /// <summary>
-        /// Matches the category name exactly, so this depends on the name the document reports for
-        /// rooms. A null category throws.
+        /// Matches the built-in rooms category, whatever name the document reports for it. A null
+        /// category throws.
         /// </summary>
-        public bool IsRevitSpatial(Category category) => category.Name == "Rooms";
+        public bool IsRevitSpatial(Category category) => category.BuiltInCategory == BuiltInCategory.OST_Rooms;
 
         /// <summary>
         /// Walk the CUBS relationship chain for a zone
