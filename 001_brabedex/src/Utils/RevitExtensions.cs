@@ -151,15 +151,16 @@ namespace brabedex.Utils
                 object elemId = Activator.CreateInstance(elementIdType);
                 builtInParameterField.SetValue(elemId, item);
 
-                GCHandle handle = GCHandle.Alloc(elemId);
-                IntPtr ptr = GCHandle.ToIntPtr(handle);
-                Marshal.StructureToPtr(elemId, ptr, true);
+                // The constructor takes a pointer, so the id is copied into unmanaged memory of its
+                // own size and that memory is freed once the parameter is built.
+                IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(elemId));
+                Marshal.StructureToPtr(elemId, ptr, false);
 
                 object param = parameterConstructor.Invoke(new object[] { docGetter.Invoke(doc, null), ptr });
 
                 parameters.Add((Parameter)param);
                 
-                handle.Free();
+                Marshal.FreeHGlobal(ptr);
             }
 
             return parameters;

@@ -473,6 +473,8 @@ namespace brabedex.Services.Mapper
 
                 t.Start();
 
+                ConfigureFailureHandling(t);
+
                 var sw = Stopwatch.StartNew();
                 int created = 0, skipped = 0;
 

@@ -111,9 +111,9 @@ namespace brabedex.Services.Mapper.Factory
         }
 
         // ------------------------------------------------------------
-        // Try extract SiteBoundary criteria polyline in LOCAL coords
+        // Try extract SiteBoundary criteria polyline in meters
         // (same approach as CreateSiteBoundaryOutlineFromCriteria,
-        // but returns local points for checks, not final Revit XYZ)
+        // but returns CUBS points for checks, not final Revit XYZ)
         // ------------------------------------------------------------
         private List<System.Numerics.Vector3> TryGetSiteBoundaryLocalPolygon()
         {
@@ -131,6 +131,11 @@ namespace brabedex.Services.Mapper.Factory
                 if (siteBoundaryArr == null || siteBoundaryArr.Count < 3)
                     return null;
 
+                // Placed with the criteria's world position and rotation, as the outline builder
+                // places it, so it compares with transformed footprints.
+                var criteriaWorldTx = FindWorldTransformForElement(siteBoundaryObj);
+                var siteCriteriaTx = new Transform(criteriaWorldTx.Position, criteriaWorldTx.Rotation);
+
                 var pts = new List<System.Numerics.Vector3>();
                 foreach (var v in siteBoundaryArr)
                 {
@@ -139,11 +144,9 @@ namespace brabedex.Services.Mapper.Factory
                     float x = (float)(v["x"]?.Value<double?>() ?? v["X"]?.Value<double?>() ?? 0);
                     float y = (float)(v["y"]?.Value<double?>() ?? v["Y"]?.Value<double?>() ?? 0);
                     float z = (float)(v["z"]?.Value<double?>() ?? v["Z"]?.Value<double?>() ?? 0);
-                    pts.Add(new System.Numerics.Vector3(x, y, z));
+                    pts.Add(siteCriteriaTx.TransformPoint(new System.Numerics.Vector3(x, y, z)));
                 }
 
-                // Unlike the outline builder, no criteria world transform is applied here, so the
-                // footprints are checked against the polygon in criteria-local coordinates.
                 pts = RemoveDuplicateNeighbors(pts, 1e-10);
                 pts = EnsureClosed(pts, 1e-10);
 

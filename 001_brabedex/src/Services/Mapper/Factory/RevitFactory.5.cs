@@ -298,8 +298,9 @@ namespace brabedex.Services.Mapper.Factory
             // written, then restored afterwards.
             var oldParameterFilename = RvtDocument.Application.SharedParametersFilename;
 
-            // Create temp file
-            var tempFileName = System.IO.Path.GetTempFileName() + ".txt";
+            // Create temp file; GetTempFileName makes its own empty file, deleted with this one
+            var tempBaseName = System.IO.Path.GetTempFileName();
+            var tempFileName = tempBaseName + ".txt";
             // File.Create makes the file exist and empty, and disposing it releases the handle
             // before Revit opens the file.
             using (System.IO.File.Create(tempFileName)) { };
@@ -321,8 +322,9 @@ namespace brabedex.Services.Mapper.Factory
             // Restore the File
             RvtDocument.Application.SharedParametersFilename = oldParameterFilename;
 
-            // Delete temp file
+            // Delete temp files
             System.IO.File.Delete(tempFileName);
+            System.IO.File.Delete(tempBaseName);
         }
 
         internal CategorySet ToCategorySet(IEnumerable<Category> categoryList)

@@ -120,7 +120,9 @@ public partial class RevitFactory
             }
 
             var floor = Floor.Create(RvtDocument, loops, floorType.Id, level.Id);
-            floor.Name = driveway.Name ?? "Driveway";
+            // A floor instance cannot be renamed; a refusal leaves the floor unnamed but kept.
+            try { floor.Name = driveway.Name ?? "Driveway"; }
+            catch (Exception ex) { Logger.Warn(ex, "Driveway fallback: the floor keeps its type's name"); }
             CreateSiteElementParameters(floor, driveway, "pathway:driveway");
             return floor;
         }
