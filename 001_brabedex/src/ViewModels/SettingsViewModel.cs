@@ -29,9 +29,8 @@ namespace brabedex.ViewModels
         public ICommand RemoveMappingCommand { get;  }
 
         /// <summary>
-        /// Switching away from a mapping with unsaved edits asks first. Yes only accepts the edits
-        /// in memory, and nothing reaches the config file until SaveSettings runs. No reverts the
-        /// outgoing mapping.
+        /// Switching away from a mapping with unsaved edits asks first. Yes saves the settings to
+        /// the config file, as leaving the page does. No reverts the outgoing mapping.
         /// </summary>
         public MapItemVM SelectedMapping { get => _selectedMapping; set 
             {
@@ -43,7 +42,7 @@ namespace brabedex.ViewModels
                     switch (result)
                     {
                         case MessageBoxResult.Yes :
-                            _selectedMapping.SaveChanges();
+                            SaveSettings();
                             _selectedMapping = value;
                             OnPropertyChanged(nameof(SelectedMapping));
                             break;
@@ -107,7 +106,7 @@ namespace brabedex.ViewModels
 
         private void NewProperty(object parameter)
         {
-            SelectedMapping.AddProperty();
+            SelectedMapping?.AddProperty();
         }
         private void NewMapping(object parameter)
         {

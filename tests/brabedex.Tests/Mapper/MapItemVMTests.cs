@@ -79,5 +79,16 @@ namespace brabedex.Tests.Mapper
             PropertyMap saved = Assert.Single(item.Properties);
             Assert.Equal("Mark", ((RevitPropertyConfig)saved.ToProperty).Property);
         }
+
+        [Fact]
+        public void CopyKeptAsTheSettingsPagesBaseline_StartsWithoutChanges()
+        {
+            // The settings page keeps such copies on accept and puts them back on a revert.
+            var copy = (MapItemVM)new MapItemVM(WallMapping()).Clone();
+
+            Assert.False(copy.HasChanges());
+            copy.Properties[0].ToProperty.Property = "Comments";
+            Assert.True(copy.HasChanges());
+        }
     }
 }

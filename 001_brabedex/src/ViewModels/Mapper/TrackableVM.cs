@@ -48,14 +48,15 @@ namespace brabedex.ViewModels.Mapper
         private void TrackChange<T>(string propertyName, T newValue)
         {
             // With no baseline yet (AcceptChanges not called for this name), the first value set
-            // becomes the baseline and is therefore not dirty.
-            if (!_originalValues.ContainsKey(propertyName))
+            // becomes the baseline and is therefore not dirty, even when the baseline is a copy.
+            bool isFirst = !_originalValues.ContainsKey(propertyName);
+            if (isFirst)
             {
                 _originalValues[propertyName] = CloneValue(newValue);
             }
 
             var original = _originalValues[propertyName];
-            if (Equals(original, newValue))
+            if (isFirst || Equals(original, newValue))
             {
                 _dirtyProperties.Remove(propertyName);
             }
@@ -79,7 +80,10 @@ namespace brabedex.ViewModels.Mapper
 
             if (value is IEnumerable enumerable && !(value is string))
             {
-                var itemType = value.GetType().GetGenericArguments().FirstOrDefault();
+                // The element type comes from IEnumerable<T>, so a dictionary copies its pairs.
+                var itemType = value.GetType().GetInterfaces()
+                    .FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+                    ?.GetGenericArguments()[0];
                 if (itemType != null)
                 {
                     var listType = typeof(List<>).MakeGenericType(itemType);
@@ -369,6 +373,18 @@ namespace brabedex.ViewModels.Mapper
 
             private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
             {
+                // A reset (Clear) carries no old items, so every tracked item is let go and the
+                // ones still in the collection are taken up again.
+                if (e.Action == NotifyCollectionChangedAction.Reset)
+                {
+                    foreach (var vm in _trackedItems)
+                        vm.PropertyChanged -= OnItemPropertyChanged;
+                    _trackedItems.Clear();
+                    if (_collection is IEnumerable<object> current)
+                        foreach (var item in current)
+                            TrySubscribeItem(item);
+                }
+
                 // Old items are unsubscribed before new ones are subscribed, so replacing an item
                 // with the same instance leaves it subscribed.
                 if (e.OldItems != null)
