@@ -75,7 +75,7 @@ namespace brabedex
                 // CASE 1: Building model
                 // ===============================
                 if (cubsModel.IsBuildingModel(out CubsObject buildingCubsObject)
-                    && buildingCubsObject.Proxy.ProxyInfo.Count > 0)
+                    && buildingCubsObject.Proxy?.ProxyInfo?.Count > 0)
                 {
                     // Get first linked model (auto alignment)
                     Guid linkedModelId = buildingCubsObject.Proxy.ProxyInfo.First().ModelId;

@@ -131,6 +131,8 @@ namespace brabedex.ViewModels
 
 
                 int index = MappingItems.IndexOf(toRemove);
+                // Cancel at the prompt below keeps an already removed mapping selected.
+                if (index < 0) return;
                 updated?.RemoveAt(index);
                 MappingItems = updated;
                 // Selects the item above the removed one. Removing index 3 selects item 2,
@@ -177,7 +179,7 @@ namespace brabedex.ViewModels
                             RevertChanges();
                             foreach (var item in MappingItems)
                             {
-                                item.RevertChanges();
+                                item.Revert();
                             }
                             break;
                         }

@@ -61,7 +61,13 @@ namespace brabedex.Tests.Mapper
         public void Revert_RestoresTheLoadedValues_AndTheMappingCanStillBeSaved()
         {
             MapItem item = WallMapping();
+            ((RevitPropertyConfig)item.Properties[0].ToProperty).ValueOverride = new JValue("A");
             var vm = new MapItemVM(item);
+            vm.Properties[0].ToProperty.ValueOverride = new JValue("B");
+            vm.Revert();
+            Assert.False(vm.HasChanges());
+            Assert.Equal("A", vm.Properties[0].ToProperty.ValueOverride.Value<string>());
+
             vm.FromType.Nature = "virtual";
             vm.Properties[0].FromProperty.Facet = "dynamicFacets.code";
             vm.RemoveProperty(vm.Properties[0]);

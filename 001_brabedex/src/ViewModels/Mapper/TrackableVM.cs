@@ -6,6 +6,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using Newtonsoft.Json.Linq;
 
 namespace brabedex.ViewModels.Mapper
 {
@@ -78,7 +79,8 @@ namespace brabedex.ViewModels.Mapper
             if (value == null) return null;
             if (value is TrackableVM) return value; // child handles its own tracking
 
-            if (value is IEnumerable enumerable && !(value is string))
+            // A JSON value enumerates its children, but is kept whole like a string.
+            if (value is IEnumerable enumerable && !(value is string) && !(value is JToken))
             {
                 // The element type comes from IEnumerable<T>, so a dictionary copies its pairs.
                 var itemType = value.GetType().GetInterfaces()
@@ -211,7 +213,7 @@ namespace brabedex.ViewModels.Mapper
                     // Always snapshot the clone of the child's current state
                     _originalValues[property.Name] = childVm.Clone();
                 }
-                else if (value is IList list && value is INotifyCollectionChanged)
+                else if (value is IList list && value is INotifyCollectionChanged && !(value is JToken))
                 {
                     // For child-collections: clone each child
                     var clonedList = CloneCollection(list);
@@ -276,7 +278,7 @@ namespace brabedex.ViewModels.Mapper
                 else if 
                     // Handle collections (e.g., ObservableCollection<TrackableVM>)
                     (typeof(IEnumerable).IsAssignableFrom(property.PropertyType) && property.PropertyType != typeof(string)
-                                                                                 && originalValue is IEnumerable originalCollection)
+                                                                                 && originalValue is IEnumerable originalCollection && !(originalValue is JToken))
                 {
                     // After the restore, the live collection holds the same item instances as the
                     // snapshot. If the current value is not an IList, nothing is restored.
