@@ -85,9 +85,12 @@ namespace brabedex.Tests.Mapper
                 _mapper.MapCubsToRevit(buildingModel: model, mappingConfigs: Mapping(), model);
 
             var named = Of<DirectShape>().Where(s => !string.IsNullOrEmpty(s.Name)).ToDictionary(s => s.Name);
-            Assert.Equal(new[] { "Build Zone", "Car Park P1", "Landscaping North-East", "Main Driveway", "Planning Envelope", "Site Layout (Boundary)" },
+            Assert.Equal(new[] { "Build Zone", "Car Park P1", "Car Park P2", "Car Park P2 (Spatial Volume)", "Landscaping North-East", "Main Driveway", "Planning Envelope", "Site Layout (Boundary)" },
                 named.Keys.OrderBy(n => n));
             Assert.Equal("pathway:driveway", named["Main Driveway"].LookupParameter("Zone Type").AsString());
+            // A zone typed "Car Parking" is a parking surface like a parkingLot (and, as a zone, a
+            // spatial volume too).
+            Assert.Equal(named["Car Park P1"].LookupParameter("Zone Type").AsString(), named["Car Park P2"].LookupParameter("Zone Type").AsString());
 
             // The scenario base is the building's placement on the site, (35, 20, 0).
             AssertBox(named["Planning Envelope"], (40, 25, 0), (130, 85, 0.001));

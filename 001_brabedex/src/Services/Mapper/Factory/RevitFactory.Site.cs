@@ -231,9 +231,9 @@ public partial class RevitFactory
             return CreateSiteBoundaryOutlineFromCriteria(cubsObject);
         }
         
-        // Every object typed zone returns from this block, whether it is created or skipped. The
-        // generic-surface and parking checks below never see it.
-        if (string.Equals(cubsObject.Type, "zone", StringComparison.OrdinalIgnoreCase))
+        // Every object typed zone returns from this block, whether it is created or skipped,
+        // except a car parking zone, which the parking check below takes.
+        if (string.Equals(cubsObject.Type, "zone", StringComparison.OrdinalIgnoreCase) && !IsParkingLotElement(cubsObject))
         {
             var zoneType = cubsObject.DynamicFacets?["type"]?.ToString();
 
