@@ -38,7 +38,7 @@ namespace brabedex.Tests.Mapper
         {
             CubsModel model = Read("building-view.json");
             Assert.Equal("BuildingView", Kind(model));
-            Assert.Equal(9, model.Elements.Count);
+            Assert.Equal(10, model.Elements.Count);
 
             // Without a site model the command maps in the JSON's own coordinates.
             _mapper.MapCubsToRevit(model, Mapping(), (CubsTransform)null, true, true, false);
@@ -51,8 +51,12 @@ namespace brabedex.Tests.Mapper
             Assert.All(levels, l => Assert.Contains(Of<ViewPlan>(), p => p.GenLevel.Id == l.Id));
 
             var shapes = Of<DirectShape>();
-            Assert.Equal(new[] { "Level 01", "Level 02", "Open Office 01 (Spatial Volume)" },
+            Assert.Equal(new[] { "", "Level 01", "Level 02", "Open Office 01 (Spatial Volume)" },
                 shapes.Where(s => s.Category.Name == "Generic Models").Select(s => s.Name).OrderBy(n => n));
+            // The round meeting room is no Extrusion2d, so it falls back to an unnamed Generic
+            // Models shape, which still carries its room mapping's parameter.
+            var meeting = Assert.Single(shapes, s => s.LookupParameter("Podium Function")?.AsString() == "meeting");
+            Assert.Equal("Generic Models", meeting.Category.Name);
 
             var columns = shapes.Where(s => s.Category.Name == "Structural Columns").ToList();
             Assert.Equal(2, columns.Count);

@@ -275,9 +275,9 @@ namespace brabedex.Services.Mapper.Factory
                 }
                 else
                 {
-                    // The binding uses the category passed in by the caller, not
-                    // rvtElement.Category.
-                    CreateProjectParameter(to.Property, "Podium", parameterType, GroupTypeId.Data, true, new List<Category> { category });
+                    // The binding uses the element's own category, which for a DirectShape may be
+                    // Generic Models in place of the mapped one, and else the one passed in.
+                    CreateProjectParameter(to.Property, "Podium", parameterType, GroupTypeId.Data, true, new List<Category> { rvtElement.Category ?? category });
                     var param = rvtElement.LookupParameter(to.Property);
                     // When the binding did not take effect, for example because the category does
                     // not allow bound parameters, this property is skipped.
