@@ -87,13 +87,11 @@ namespace brabedex.Services.Mapper.Factory
 
                 case GeometryType.Polyline3d:
                     var poly = tGeom.Value as Polyline;
-                    var lines = poly.ToRevit(transform, cubsUnit);
-                    return lines;
+                    return poly.ToRevit(transform, cubsUnit);
 
                 case GeometryType.SweptDisk:
-                    var swpdsc = tGeom.Value as SweptDisk;
-                    var solids1 = swpdsc.ToRevit(transform, localPlane,material, cubsUnit);
-                    return solids1;
+                    var sweptDisk = tGeom.Value as SweptDisk;
+                    return sweptDisk.ToRevit(transform, localPlane,material, cubsUnit);
 
                 case GeometryType.ExtrudedSpine2d:
                     var extSpine = tGeom.Value as ExtrudedSpine2d;
@@ -103,25 +101,21 @@ namespace brabedex.Services.Mapper.Factory
                     var ext3DAlongPoly = tGeom.Value as Extrusion3dAlongPolyline;
                     // An exactly zero depth gives no solid; the break leads to return null.
                     if (ext3DAlongPoly.Depth == 0) break;
-                    var solids3 = ext3DAlongPoly.ToRevit(transform, localPlane, material,  cubsUnit);
-                    return solids3;
+                    return ext3DAlongPoly.ToRevit(transform, localPlane, material,  cubsUnit);
 
                 case GeometryType.Extrusion:
                     var ext = tGeom.Value as Extrusion;
                     if (ext.Depth == 0) break;
-                    var solids4 = ext.ToRevit(transform,localPlane, material, cubsUnit);
-                    return solids4;
+                    return ext.ToRevit(transform,localPlane, material, cubsUnit);
 
                 case GeometryType.Extrusion2d:
                     var ext2d = tGeom.Value as Extrusion2d;
                     if (ext2d.Depth == 0) break;
-                    var solids5 = ext2d.ToRevit(transform, localPlane,material, cubsUnit);
-                    return solids5;
+                    return ext2d.ToRevit(transform, localPlane,material, cubsUnit);
 
                 case GeometryType.FacetedBrep:
-                    var faBre = tGeom.Value as FacetedBrep;
-                    var revObjs = faBre.ToRevit(transform,material,  cubsUnit);
-                    return revObjs;
+                    var facetedBrep = tGeom.Value as FacetedBrep;
+                    return facetedBrep.ToRevit(transform,material,  cubsUnit);
 
                 default:
                     break;
@@ -169,7 +163,7 @@ namespace brabedex.Services.Mapper.Factory
         public static GeometryObject[] ToRevit(this SweptDisk sweptDisk, Transform parentTransform, Plane3d localPlane,
             Material material, Unit cubsUnit)
         {
-            var curveSpine = sweptDisk.Radius;
+            var radius = sweptDisk.Radius;
             var directrix = sweptDisk.Directrix;
             var curves = directrix.ToRevit(parentTransform, localPlane, material, cubsUnit);
             var curveList = (IList<Curve>)curves;
@@ -190,8 +184,8 @@ namespace brabedex.Services.Mapper.Factory
 
             // A bound Revit arc cannot be a full circle, so the outline is two semicircles in the
             // plane of BasisX and zVec.
-            var arcStart = Autodesk.Revit.DB.Arc.Create(center, curveSpine, 0 * Math.PI, 1 * Math.PI, XYZ.BasisX, zVec);
-            var arcEnd = Autodesk.Revit.DB.Arc.Create(center, curveSpine, 1 * Math.PI, 2 * Math.PI, XYZ.BasisX, zVec);
+            var arcStart = Autodesk.Revit.DB.Arc.Create(center, radius, 0 * Math.PI, 1 * Math.PI, XYZ.BasisX, zVec);
+            var arcEnd = Autodesk.Revit.DB.Arc.Create(center, radius, 1 * Math.PI, 2 * Math.PI, XYZ.BasisX, zVec);
             var loopEllipse =
                 CurveLoop.Create(new List<Curve> { arcStart, arcEnd });
 
@@ -427,15 +421,15 @@ namespace brabedex.Services.Mapper.Factory
                         .ToList();
 
                     // Drop the closing point and consecutive duplicates
-                    if (facePoints.Count > 2 && facePoints.Last().IsAlmostEqualTo(facePoints.First(), 1e-10))
+                    if (facePoints.Count > 2 && facePoints.Last().IsAlmostEqualTo(facePoints.First(), Constants.TOLERANCE))
                         facePoints.RemoveAt(facePoints.Count - 1);
                     for (var k = facePoints.Count - 1; k > 0; k--)
-                        if (facePoints[k].IsAlmostEqualTo(facePoints[k - 1], 1e-10))
+                        if (facePoints[k].IsAlmostEqualTo(facePoints[k - 1], Constants.TOLERANCE))
                             facePoints.RemoveAt(k);
 
                     // Distinct also drops repeats that are not adjacent, keeping the first
                     // occurrence and the order.
-                    facePoints = facePoints.Distinct(new XyzAlmostEqualityComparer(1e-10)).ToList();
+                    facePoints = facePoints.Distinct(new XyzAlmostEqualityComparer(Constants.TOLERANCE)).ToList();
                     // Fewer than three distinct points give no area, so the face is skipped.
                     if (facePoints.Count < 3) continue;
 
@@ -521,7 +515,7 @@ namespace brabedex.Services.Mapper.Factory
                         continue;
                     }
 
-                    if (prev != null && prev.IsAlmostEqualTo(w, 1e-10)) continue;
+                    if (prev != null && prev.IsAlmostEqualTo(w, Constants.TOLERANCE)) continue;
 
                     loopCurvesList.Add(Autodesk.Revit.DB.Line.CreateBound(prev, w));
                     worldPts.Add(w);
@@ -530,7 +524,7 @@ namespace brabedex.Services.Mapper.Factory
 
                 if (start == null || prev == null) return null;
                 // Closes the loop when the last kept point is not the start.
-                if (!prev.IsAlmostEqualTo(start, 1e-10)) loopCurvesList.Add(Autodesk.Revit.DB.Line.CreateBound(prev, start));
+                if (!prev.IsAlmostEqualTo(start, Constants.TOLERANCE)) loopCurvesList.Add(Autodesk.Revit.DB.Line.CreateBound(prev, start));
 
                 // Fewer than three segments cannot bound an area.
                 if (loopCurvesList.Count < 3) return null;
@@ -717,14 +711,11 @@ namespace brabedex.Services.Mapper.Factory
             }
 
             // Revit's internal angle unit is radians, so 90 and 180 degrees become π/2 and π.
-            double a0 = UnitUtils.ConvertToInternalUnits(arc.StartAngle, UnitTypeId.Degrees);
-            double a3 = UnitUtils.ConvertToInternalUnits(arc.EndAngle, UnitTypeId.Degrees);
-
-            var x = XYZ.BasisX;
-            var y = XYZ.BasisY;
+            double startAngle = UnitUtils.ConvertToInternalUnits(arc.StartAngle, UnitTypeId.Degrees);
+            double endAngle = UnitUtils.ConvertToInternalUnits(arc.EndAngle, UnitTypeId.Degrees);
 
             // The arc lies in the world XY plane; parentTransform moves only its center.
-            var aOne = Autodesk.Revit.DB.Arc.Create(center, radius, a0, a3, x, y);
+            var aOne = Autodesk.Revit.DB.Arc.Create(center, radius, startAngle, endAngle, XYZ.BasisX, XYZ.BasisY);
             return new List<Autodesk.Revit.DB.Arc> { aOne };
         }
 
@@ -758,12 +749,12 @@ namespace brabedex.Services.Mapper.Factory
                 // depth keeps its sign; only its absolute value sizes the solid.
                 var depth = UnitUtils.ConvertToInternalUnits(ext.Depth, cubsUnit.ToRevitUnit());
                 var profile = ext.Profile.OuterLoop.Value;
-                var revitCurves = profile as CompositeCurve;
+                var profileCurves = profile as CompositeCurve;
                 var loop = new CurveLoop();
 
                 // Every profile segment must be an Arc2d. Any other type throws
                 // NotSupportedException, which the catch below turns into null.
-                foreach (var tCurve in revitCurves)
+                foreach (var tCurve in profileCurves)
                 {
                 var curveType = tCurve.Type;
                 switch (curveType)
@@ -876,24 +867,22 @@ namespace brabedex.Services.Mapper.Factory
             var btmLines = OffsetLines(spine2D, true);
 
             // Use Miter Join to extend CL1 to CL2. This will form a closed Polyline loop            
-            List<LineSegment> revitTopLines, revitBtmLines;
+            List<LineSegment> joinedTopLines, joinedBtmLines;
             // Miter joins need at least two segments that meet at an angle. Two points or a
             // straight spine keep the plain offsets.
             if (spine2D.Points.Count > 2 && !IsCollinear(spine2D))
             {
-                revitTopLines = ExtendLines(topLines);
-                revitBtmLines = ExtendLines(btmLines);
+                joinedTopLines = ExtendLines(topLines);
+                joinedBtmLines = ExtendLines(btmLines);
             } else
             {
-                revitTopLines = topLines;
-                revitBtmLines = btmLines;
+                joinedTopLines = topLines;
+                joinedBtmLines = btmLines;
             }
 
 
             // For the example above, this gives (0,1), (10,1), (10,-1), (0,-1), (0,1).
-            var pLine = ReorgToPolyline(revitTopLines, revitBtmLines);
-            // Finalize as polyline
-            return pLine;
+            return ReorgToPolyline(joinedTopLines, joinedBtmLines);
         }
 
         /// <summary>
@@ -1018,13 +1007,13 @@ namespace brabedex.Services.Mapper.Factory
         /// <returns></returns>
         private static List<Vector3> ReorgToPolyline(List<LineSegment> topLines, List<LineSegment> btmLines)
         {
-            var pLines = new List<Vector3>();
+            var points = new List<Vector3>();
             if (topLines.Count > 0) {
 
-                pLines.Add(topLines[0].From);
+                points.Add(topLines[0].From);
                 foreach (var tl in topLines)
                 {
-                    pLines.Add(tl.To);
+                    points.Add(tl.To);
                 }
             }
             if (btmLines.Count > 0) {
@@ -1032,20 +1021,20 @@ namespace brabedex.Services.Mapper.Factory
                 // Reverse changes the caller's list. The bottom side is walked backwards so that
                 // the outline runs round without crossing.
                 btmLines.Reverse();
-                pLines.Add(btmLines[0].To);
+                points.Add(btmLines[0].To);
                 foreach (var bl in btmLines)
                 {
-                    pLines.Add(bl.From);
+                    points.Add(bl.From);
                 }
             }
-            if (pLines.Count > 0)
+            if (points.Count > 0)
             {
                 // Plates need first point as the last point.
-                pLines.Add(pLines[0]);
+                points.Add(points[0]);
             }
 
 
-            return pLines;
+            return points;
         }
 
         /// <summary>

@@ -269,7 +269,7 @@ public partial class RevitFactory
         if (!string.Equals(cubsObject.Type, "SpatialNodeCriteria", StringComparison.OrdinalIgnoreCase))
             return false;
 
-        // New CUBS shape: developmentType = "genericSurface"
+        // CUBS shape: developmentType = "genericSurface"
         var devType = cubsObject.DynamicFacets?["developmentType"]?.ToString();
         // The facet value wins. The name prefix is tried only when it doesn't match. A null name
         // becomes empty and so never matches.
@@ -399,19 +399,19 @@ public partial class RevitFactory
         // Only position and rotation are carried into this copy.
         var txCopy = new Transform(tx.Position, tx.Rotation);
 
-        var pzCopy = loop.Select(p => txCopy.TransformPoint(p)).ToList();
+        var placedPts = loop.Select(p => txCopy.TransformPoint(p)).ToList();
 
         // All points are dropped to the lowest Z so the loop is planar, which the extrusion needs.
         // Example: corners at z 2.0 and 2.3 all end up at 2.0.
-        var baseZFeet = pzCopy.Min(p => p.Z);
+        var baseZ = placedPts.Min(p => p.Z);
 
-        for (var i = 0; i < pzCopy.Count; i++)
+        for (var i = 0; i < placedPts.Count; i++)
         {
-            pzCopy[i] = new Vector3(pzCopy[i].X, pzCopy[i].Y, baseZFeet);
+            placedPts[i] = new Vector3(placedPts[i].X, placedPts[i].Y, baseZ);
         }
 
         // Convert to XYZ in Revit feet
-        var worldXyzs = pzCopy.Select(p => CubsGeometryToRevit.ToRevit(p)).ToList();
+        var worldXyzs = placedPts.Select(p => CubsGeometryToRevit.ToRevit(p)).ToList();
 
         // Build closed loop at the base z
         var curveLoop = new CurveLoop();
@@ -435,11 +435,11 @@ public partial class RevitFactory
         }
 
         // Thin vertical extrusion
-        var thicknessMili = UnitUtils.ConvertToInternalUnits(0.001, UnitTypeId.Meters); // 1mm
+        var thickness = UnitUtils.ConvertToInternalUnits(0.001, UnitTypeId.Meters); // 1mm
         var solid = GeometryCreationUtilities.CreateExtrusionGeometry(
             new List<CurveLoop> { curveLoop },
             XYZ.BasisZ,
-            thicknessMili);
+            thickness);
 
         if (solid == null)
             return null;
@@ -453,7 +453,7 @@ public partial class RevitFactory
         ApplySolidFillOverride(ds, styleValue);
         CreateSiteElementParameters(ds, cubsObject, zoneType);
 
-        Logger.Info($"✅ Thin site surface: {name} {zoneType} | src={src} | pts={worldXyzs.Count - 1} | baseZ(m)={baseZFeet:F3}");
+        Logger.Info($"✅ Thin site surface: {name} {zoneType} | src={src} | pts={worldXyzs.Count - 1} | baseZ(m)={baseZ:F3}");
 
         return ds;
     }
@@ -545,11 +545,11 @@ public partial class RevitFactory
         {
             // The typed model is preferred. Z comes from the profile points as given.
             if (cubsObject.Geometry?.Primary?.Type == GeometryType.Extrusion2d &&
-                cubsObject.Geometry.Primary.Value is Extrusion2d ex &&
-                ex.Profile?.OuterLoop != null &&
-                ex.Profile.OuterLoop.Count >= 3)
+                cubsObject.Geometry.Primary.Value is Extrusion2d ext2d &&
+                ext2d.Profile?.OuterLoop != null &&
+                ext2d.Profile.OuterLoop.Count >= 3)
             {
-                points = ex.Profile.OuterLoop.Select(p => new Vector3(p.X, p.Y, p.Z)).ToList();
+                points = ext2d.Profile.OuterLoop.ToList();
                 src = "geometry.primary.value.profile.outerLoop(typed)";
                 return true;
             }

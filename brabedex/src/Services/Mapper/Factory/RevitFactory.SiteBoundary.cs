@@ -147,8 +147,8 @@ namespace brabedex.Services.Mapper.Factory
                     pts.Add(siteCriteriaTx.TransformPoint(new System.Numerics.Vector3(x, y, z)));
                 }
 
-                pts = RemoveDuplicateNeighbors(pts, 1e-10);
-                pts = EnsureClosed(pts, 1e-10);
+                pts = RemoveDuplicateNeighbors(pts, Constants.TOLERANCE);
+                pts = EnsureClosed(pts, Constants.TOLERANCE);
 
                 // At least 4 points after closing means at least 3 distinct vertices.
                 return pts.Count >= 4 ? pts : null;

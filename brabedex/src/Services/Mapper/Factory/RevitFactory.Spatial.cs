@@ -600,9 +600,9 @@ namespace brabedex.Services.Mapper.Factory
             // Only the outer loop is used; inner loops of the profile are not transferred.
             List<System.Numerics.Vector3> loop = extrusion.Profile.OuterLoop.Select(p => new System.Numerics.Vector3(p.X, p.Y, 0f)).ToList();
 
-            loop = RemoveDuplicateNeighbors(loop, 1e-10);
-            loop = RemoveCollinearPoints(loop, 1e-10);
-            loop = EnsureClosed(loop, 1e-10);
+            loop = RemoveDuplicateNeighbors(loop, Constants.TOLERANCE);
+            loop = RemoveCollinearPoints(loop, Constants.TOLERANCE);
+            loop = EnsureClosed(loop, Constants.TOLERANCE);
 
             if (loop == null || loop.Count < 3) return null;
 
@@ -639,7 +639,7 @@ namespace brabedex.Services.Mapper.Factory
 
                 // Line.CreateBound throws for coincident or too-short endpoints, so such edges are
                 // skipped after transformation instead.
-                if (RvtStart.IsAlmostEqualTo(RvtEnd, 1e-10)) continue;
+                if (RvtStart.IsAlmostEqualTo(RvtEnd, Constants.TOLERANCE)) continue;
                 outline.Append(Autodesk.Revit.DB.Line.CreateBound(RvtStart, RvtEnd));
             }
             // Fewer than three surviving edges cannot bound a room.

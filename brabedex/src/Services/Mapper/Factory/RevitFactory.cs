@@ -136,8 +136,7 @@ namespace brabedex.Services.Mapper.Factory
                 {
                     var relT = Transform.FromPlane3D(placement);
                     // Child then parent: world = parent * child
-                    var combined = relT * acc;
-                    return combined;
+                    return relT * acc;
                 }
             }
             // A relationship without a readable placement adds nothing to the transform, but the
@@ -226,7 +225,7 @@ namespace brabedex.Services.Mapper.Factory
                 Logger.Warn(ex, $"Material setup failed for {cubsObject.Type} {cubsObject.Id}. Continuing.");
             }
 
-            // --- 2️⃣  INTENTAR SPATIAL (ROOMS / MASSING) ---
+            // --- INTENTAR SPATIAL (ROOMS / MASSING) ---
             if (IsRevitSpatial(ownCat))
             {
                 // When room creation is off or returns nothing, the object is tried as a spatial
@@ -292,8 +291,7 @@ namespace brabedex.Services.Mapper.Factory
         {
             try
             {
-                // 0. Dependency Map Check
-                // We preserve this because it's a fundamental caching mechanism
+                // Dependency map check
                 if (CubsIdRvtElementMap.ContainsKey(cubsObject.Id) || cubsObject.Geometry?.Primary?.Value == null)
                     return null;
 
@@ -443,8 +441,8 @@ namespace brabedex.Services.Mapper.Factory
                     new List<CurveLoop> { loop }, XYZ.BasisZ, thickness);
                 if (solid == null) return null;
 
-                var annotationCat = Category.GetCategory(RvtDocument, BuiltInCategory.OST_GenericModel);
-                var ds = DirectShape.CreateElement(RvtDocument, annotationCat.Id);
+                var genericModelCat = Category.GetCategory(RvtDocument, BuiltInCategory.OST_GenericModel);
+                var ds = DirectShape.CreateElement(RvtDocument, genericModelCat.Id);
                 ds.Name = "LANROLIA Plan Overlay";
                 ds.SetShape(new List<GeometryObject> { solid });
 
@@ -470,10 +468,10 @@ namespace brabedex.Services.Mapper.Factory
                 relativeTransform = _scenarioBaseTransform * relativeTransform;
             }
 
-            // Tier 2B: per-entity placement for building-level elements whose
+            // Per-entity placement for building-level elements whose
             // geometry is NOT yet rebased to world coords. AIM exports BUILDING_STRUCTURE
             // entities via IfcBuilding.ObjectPlacement, so each entity carries its own
-            // world position in the `placement` dynamic facet. Without this fix, entities
+            // world position in the `placement` dynamic facet. Without this, entities
             // of the same type (e.g. two BALCONY boxes) both collapse to the same Revit
             // element and one of them disappears.
             //
@@ -483,7 +481,7 @@ namespace brabedex.Services.Mapper.Factory
             // objectPlacement is in the model's local frame and relativeTransform lifts it
             // into the scenario's world frame.
             //
-            // Additive: building/apartmentConfiguration/proxy types that ALREADY carry a
+            // Building/apartmentConfiguration/proxy types that already carry a
             // relationships-driven relativeTransform keep their behavior — we compose rather
             // than override. Spatial zoning is excluded (its placement has different semantics;
             // CreateRevitSpatialElement handles it via UV coordinates).
@@ -539,9 +537,7 @@ namespace brabedex.Services.Mapper.Factory
                     var facetsObj = obj.Facets as JObject
                         ?? (obj.Facets != null ? JObject.FromObject(obj.Facets) : null);
 
-                    var directFromFacets = facetsObj?["arc:Placement"]?["plane"] ?? facetsObj?["placement"]?["value"];
-
-                    token = directFromFacets;
+                    token = facetsObj?["arc:Placement"]?["plane"] ?? facetsObj?["placement"]?["value"];
                 }
 
                 // A missing or JSON-null token in both places means there is no placement.
@@ -731,10 +727,8 @@ namespace brabedex.Services.Mapper.Factory
             double tol = UnitUtils.ConvertToInternalUnits(0.05, UnitTypeId.Meters);
             double? best = null;
 
-            foreach (var kv in CubsModel.Elements)
+            foreach (var candidate in CubsModel.Elements)
             {
-                // kv is CubsObject
-                var candidate = kv;
                 if (!(string.Equals(candidate.Nature, "spatial", StringComparison.OrdinalIgnoreCase)))
                     continue;
 
@@ -803,10 +797,8 @@ namespace brabedex.Services.Mapper.Factory
 
             double? topMatch = null;
 
-            foreach (var kv in CubsModel.Elements)
+            foreach (var candidate in CubsModel.Elements)
             {
-                // kv is CubsObject
-                var candidate = kv;
 
                 if (!string.Equals(candidate.Nature, "spatial", StringComparison.OrdinalIgnoreCase))
                     continue;
