@@ -206,15 +206,15 @@ namespace brabedex.Services.Mapper.Factory
         public void MapParameters(Element rvtElement, CubsObject cubsObject, Category category)
         {
 
-            // 2. Apply direct facet mapping
+            // Apply direct facet mapping
             if (!MappingConfig.ContainsKey((cubsObject.Type, cubsObject.Nature))) return;
             // Objects whose (Type, Nature) pair has no entry get no parameters.
             var config = MappingConfig[(cubsObject.Type, cubsObject.Nature)];
 
             foreach (var prop in config.Properties)
             {
-                var from = prop.FromProperty as CubsPropertyConfig;
-                var to = prop.ToProperty as RevitPropertyConfig;
+                var from = prop.FromProperty;
+                var to = prop.ToProperty;
 
                 // With OverrideFromProperty set, the fixed ValueOverride from the config is
                 // written and the facet is not read.
@@ -555,8 +555,8 @@ namespace brabedex.Services.Mapper.Factory
         /// </summary>
         public Material GetMaterial(Document doc, string materialKey)
         {
-            if (MaterialMap.TryGetValue(materialKey, out var cubsMaterial))
-                return cubsMaterial;
+            if (MaterialMap.TryGetValue(materialKey, out var mappedMaterial))
+                return mappedMaterial;
             // Fallback to Revit default material by name
             return new FilteredElementCollector(doc).OfClass(typeof(Material)).Cast<Material>()
                 .FirstOrDefault(x => x.Name == "Default");
@@ -615,18 +615,17 @@ namespace brabedex.Services.Mapper.Factory
             ElementId id = Material.Create(RvtDocument, materialArtifactName);
             if (RvtDocument.GetElement(id) is not Autodesk.Revit.DB.Material m)
             {
-                var fallbackMat = new FilteredElementCollector(RvtDocument)
+                // The fallback is returned without being cached, and is null when no material is
+                // named "Default".
+                return new FilteredElementCollector(RvtDocument)
                     .OfClass(typeof(Autodesk.Revit.DB.Material))
                     .Cast<Autodesk.Revit.DB.Material>()
                     .FirstOrDefault(x => x.Name == "Default");
-                // The fallback is returned without being cached, and is null when no material is
-                // named "Default".
-                return fallbackMat;
             }
 
             // For example, opacity 0.4 gives 60% transparency.
             int transparency = (int)(100.0 * (1.0 - opacity));
-            transparency = (int)Math.Clamp((double)transparency, 0d, 100d);
+            transparency = Math.Clamp(transparency, 0, 100);
 
             var color = new Color(r, g, b);
             m.Color = color;

@@ -85,10 +85,10 @@ namespace brabedex.Services.Mapper.Factory
                 // This is the sine of the turn angle at 'cur'. Example: ab=(2,0,0), bc=(1,1,0)
                 // gives 2/2.83=0.707, so the point is kept. The same epsilon serves as both a
                 // distance and a sine tolerance.
-                float area2 = cross / denom;
+                float sinTurn = cross / denom;
 
                 // If near-zero, 'cur' is collinear
-                if (area2 <= epsilon)
+                if (sinTurn <= epsilon)
                     continue;
 
                 filtered.Add(cur);

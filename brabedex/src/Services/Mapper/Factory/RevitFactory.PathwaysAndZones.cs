@@ -78,12 +78,12 @@ namespace brabedex.Services.Mapper.Factory
             var tx = FindWorldTransform(cubsObject.Id);
 
             // Geometry
-            var outerPtsLocal = ReadPoints(outerJ, tx);
+            var outerPts = ReadPoints(outerJ, tx);
 
             var loops = new List<CurveLoop>();
 
             // Outer loop first
-            var outerCl = XyzLoopToCurveLoop(outerPtsLocal, outer: true);
+            var outerCl = XyzLoopToCurveLoop(outerPts, outer: true);
             // A degenerate outer loop means no element is made. Holes that fail their checks are
             // dropped without a warning.
             if (outerCl.NumberOfCurves() < 3) return null;
@@ -139,17 +139,17 @@ namespace brabedex.Services.Mapper.Factory
             if (polyLocal.Count < 4) return null;
 
             // ---- transform to world
-            var tLocal = FindWorldTransformForElement(zone);
-            var txCopy = new Transform(tLocal.Position, tLocal.Rotation);
+            var worldTx = FindWorldTransformForElement(zone);
+            var txCopy = new Transform(worldTx.Position, worldTx.Rotation);
 
-            List<Vector3> Pw = polyLocal.Select(p => txCopy.TransformPoint(p)).ToList();
+            List<Vector3> worldPts = polyLocal.Select(p => txCopy.TransformPoint(p)).ToList();
 
             // Force a flat base polygon at the minimum Z
-            float minZw0 = Pw.Min(p => p.Z);
-            for (int i = 0; i < Pw.Count; i++)
-                Pw[i] = new Vector3(Pw[i].X, Pw[i].Y, minZw0);
+            float minWorldZ = worldPts.Min(p => p.Z);
+            for (int i = 0; i < worldPts.Count; i++)
+                worldPts[i] = new Vector3(worldPts[i].X, worldPts[i].Y, minWorldZ);
 
-            var pts = Pw.Select(ToRevitXyz).ToList();
+            var pts = worldPts.Select(ToRevitXyz).ToList();
             if (pts.Count < 4) return null;
 
             // ---- CurveLoop (XY)

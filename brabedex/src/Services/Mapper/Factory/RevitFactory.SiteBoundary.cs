@@ -304,7 +304,7 @@ namespace brabedex.Services.Mapper.Factory
             // Only position and rotation are carried over from the world transform.
             var siteCriteriaTx = new Transform(criteriaWorldTx.Position, criteriaWorldTx.Rotation);
 
-            var criteriaLocalPts = new List<XYZ>();
+            var criteriaPts = new List<XYZ>();
             foreach (var v in siteBoundaryArr)
             {
                 double x = v["x"]?.Value<double>() ?? 0;
@@ -314,7 +314,7 @@ namespace brabedex.Services.Mapper.Factory
                 // Points are transformed in meters first and converted to internal units
                 // afterwards.
                 var p = siteCriteriaTx.TransformPoint(new Vector3((float)x, (float)y, (float)z));
-                criteriaLocalPts.Add(new XYZ(
+                criteriaPts.Add(new XYZ(
                     UnitUtils.ConvertToInternalUnits(p.X, UnitTypeId.Meters),
                     UnitUtils.ConvertToInternalUnits(p.Y, UnitTypeId.Meters),
                     UnitUtils.ConvertToInternalUnits(p.Z, UnitTypeId.Meters)
@@ -323,12 +323,12 @@ namespace brabedex.Services.Mapper.Factory
 
             // Close the loop so the downstream builder, which reads consecutive pairs, also draws
             // the last edge.
-            if (criteriaLocalPts.Count >= 3 && criteriaLocalPts[0].DistanceTo(criteriaLocalPts[criteriaLocalPts.Count - 1]) > 1e-4)
-                criteriaLocalPts.Add(criteriaLocalPts[0]);
+            if (criteriaPts.Count >= 3 && criteriaPts[0].DistanceTo(criteriaPts[criteriaPts.Count - 1]) > 1e-4)
+                criteriaPts.Add(criteriaPts[0]);
 
             // pts minus one is the vertex count once the loop is closed.
-            Logger.Info($"✅ SiteBoundary RAW created: {criteriaObj.Name} | pts={criteriaLocalPts.Count - 1}");
-            return CreateBoundaryDirectShapeFromLoop(criteriaLocalPts, siteBoundaryName);
+            Logger.Info($"✅ SiteBoundary RAW created: {criteriaObj.Name} | pts={criteriaPts.Count - 1}");
+            return CreateBoundaryDirectShapeFromLoop(criteriaPts, siteBoundaryName);
         }
     }
 }

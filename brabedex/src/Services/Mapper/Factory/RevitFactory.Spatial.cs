@@ -8,7 +8,6 @@ using brabedex.Models.CubsModel.CubsObject;
 using brabedex.Models.CubsModel.CubsObject.Geometry;
 using brabedex.Models.CubsModel.CubsObject.Geometry.Primitives;
 using brabedex.Utils;
-using CubsCubsObject = brabedex.Models.CubsModel.CubsObject.CubsObject;
 using RevitElement = Autodesk.Revit.DB.Element;
 using View = Autodesk.Revit.DB.View;
 using RevitTransform = Autodesk.Revit.DB.Transform;
@@ -172,7 +171,7 @@ namespace brabedex.Services.Mapper.Factory
                     return;
                 }
 
-                // 1. Preferred names in order
+                // Preferred names in order
                 string[] preferred = { "Room Name", "Rooms", "Room Department", "Room Number", "Schema 1" };
                 // Selection follows the order of this list: the scheme named (case-insensitive) by
                 // the earliest listed name wins. With no match, the first room scheme found is
@@ -240,16 +239,16 @@ namespace brabedex.Services.Mapper.Factory
                 .Cast<FilledRegionType>()
                 .ToList();
 
-            FilledRegionType seek = list.FirstOrDefault(t =>
+            FilledRegionType namedType = list.FirstOrDefault(t =>
                 string.Equals(t.Name, "LANROLIA_NonMasking_Solid", StringComparison.OrdinalIgnoreCase));
-            if (seek != null)
+            if (namedType != null)
             {
                 // The named type is returned even if switching it to non-masking fails.
-                if (seek.IsMasking)
+                if (namedType.IsMasking)
                 {
-                    try { seek.IsMasking = false; } catch { }
+                    try { namedType.IsMasking = false; } catch { }
                 }
-                return seek.Id;
+                return namedType.Id;
             }
 
             FilledRegionType baseType = list.FirstOrDefault();
@@ -408,7 +407,7 @@ namespace brabedex.Services.Mapper.Factory
         /// <summary>
         /// Erzeugt generische (nicht-spatial) Elemente per CubsToRevitFamilyGenerator.
         /// </summary>
-        public List<Element> CreateElementsByFamily(CubsCubsObject cubsObject)
+        public List<Element> CreateElementsByFamily(CubsObject cubsObject)
         {
             bool storeyFound = CubsModel.TryFindParentStorey(cubsObject.Id, out var storeyId, out var relation);
             
@@ -429,24 +428,24 @@ namespace brabedex.Services.Mapper.Factory
 
             // The material key combines type and unit name, so type "wall" with unitName "A" gives
             // "wall-A". Without unitName, the key is the type alone.
-            string levelName = cubsObject.DynamicFacets.ContainsKey("unitName")
+            string materialKey = cubsObject.DynamicFacets.ContainsKey("unitName")
                 ? $"{cubsObject.Type}-{cubsObject.DynamicFacets["unitName"]}"
                 : cubsObject.Type;
 
-            Material levelMaterial = GetMaterial(RvtDocument, levelName);
+            Material material = GetMaterial(RvtDocument, materialKey);
 
             return CubsToRevitFamilyGenerator.CreateElements(
                 cubsObject,
                 worldTransform,
                 converterHostPlacement,
                 storeyId.Value,
-                levelMaterial);
+                material);
         }
 
         /// <summary>
         /// Erzeugt ein Rooms/Spaces-Element samt Plan-Darstellung, Tag und DirectShape-Volumen.
         /// </summary>
-        public Element CreateRevitSpatialElement(CubsCubsObject cubsObject, Category category)
+        public Element CreateRevitSpatialElement(CubsObject cubsObject, Category category)
         {
             if (category == null) return null;
             // Only storeys with a level in LevelMap qualify, so objects under storeys without a
@@ -565,7 +564,7 @@ namespace brabedex.Services.Mapper.Factory
         /// <summary>
         /// Lies die Geometrie des Spatial-CUBS-Objekts und erzeugt CurveArray + Mittelpunkt.
         /// </summary>
-        public SpatialGeoData CreateRevitSpatialGeometry(CubsCubsObject cubsObject)
+        public SpatialGeoData CreateRevitSpatialGeometry(CubsObject cubsObject)
         {
             UGeometry primaryGeom = cubsObject.Geometry.Primary;
 

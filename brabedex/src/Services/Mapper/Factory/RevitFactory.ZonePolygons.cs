@@ -84,19 +84,19 @@ namespace brabedex.Services.Mapper.Factory
                         && pl.Points.Count >= 3)
                     {
                         points = pl.Points
-                            .Select(p => new System.Numerics.Vector3((float)p.X, (float)p.Y, (float)p.Z))
+                            .Select(p => new System.Numerics.Vector3(p.X, p.Y, p.Z))
                             .ToList();
                         return true;
                     }
 
                     // Polyline2d + JArray value (x/y only) -> assume z=0
                     if (zone.Geometry.Primary.Type.ToString().Equals("Polyline2d", StringComparison.OrdinalIgnoreCase)
-                        && (zone.Geometry.Primary.Value is JArray ja3)
-                        && ja3.Count >= 3)
+                        && (zone.Geometry.Primary.Value is JArray pointArray)
+                        && pointArray.Count >= 3)
                     {
                         // Missing x or y becomes 0 instead of rejecting the point, and z is always
                         // 0 on this path.
-                        points = ja3.Select(t => new System.Numerics.Vector3(
+                        points = pointArray.Select(t => new System.Numerics.Vector3(
                             t["x"]?.Value<float>() ?? 0f,
                             t["y"]?.Value<float>() ?? 0f,
                             0f)).ToList();
