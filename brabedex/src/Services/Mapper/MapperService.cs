@@ -242,7 +242,7 @@ namespace brabedex.Services.Mapper
             }
 
             // Types that are skipped in this pass.
-            List<string> directShapeFallbackTypes = new List<string>
+            List<string> skippedTypes = new List<string>
             {
                 "stairFlight",
                 "verticalPenetrationZone"
@@ -320,7 +320,7 @@ namespace brabedex.Services.Mapper
                     }
 
                     bool suppressBasementOrPodium = IsSuppressedBasementOrPodium(cubsObject);
-                    bool skipNativeInvenTemplateCandidate = string.Equals(cubsObject.Nature, "spatial", StringComparison.OrdinalIgnoreCase)
+                    bool isSpatialCorridorOrLift = string.Equals(cubsObject.Nature, "spatial", StringComparison.OrdinalIgnoreCase)
                         && (string.Equals(cubsObject.Type, "corridor", StringComparison.OrdinalIgnoreCase)
                             || string.Equals(cubsObject.Type, "clusterCorridor", StringComparison.OrdinalIgnoreCase)
                             || string.Equals(cubsObject.Type, "cluster corridor", StringComparison.OrdinalIgnoreCase)
@@ -333,10 +333,10 @@ namespace brabedex.Services.Mapper
                     // basement or podium, an ancestor matched the prototype rule, or no mapping
                     // exists for its exact (Type, Nature) pair. Spatial corridor, lift and
                     // steel-joist candidates bypass only the mapping requirement.
-                    if (directShapeFallbackTypes.Contains(cubsObject.Type)
+                    if (skippedTypes.Contains(cubsObject.Type)
                         || suppressBasementOrPodium
                         || (!mappingConfigs.ContainsKey((cubsObject.Type, cubsObject.Nature))
-                            && !skipNativeInvenTemplateCandidate
+                            && !isSpatialCorridorOrLift
                             && !isSteelJoistCandidate)
                         || parentHasPrototypeOrOccurrence)
                     {
@@ -354,16 +354,16 @@ namespace brabedex.Services.Mapper
                         continue;
                     }
 
-                    var newCubsElement = factory.CreateElementV2(cubsObject);
+                    var createdElement = factory.CreateElementV2(cubsObject);
 
                     // skipped counts only objects for which the factory returned null. Objects
                     // filtered out above are counted in neither total.
-                    if (newCubsElement is null)
+                    if (createdElement is null)
                         skipped++;
                     else
                         created++;
 
-                    if (newCubsElement is null)
+                    if (createdElement is null)
                         continue;
                 }
                 Logger.Info($"MapCubsToRevit loop done | created={created}, skipped={skipped} | elapsed={sw.Elapsed}");
@@ -460,7 +460,7 @@ namespace brabedex.Services.Mapper
                 CloseExistingUIViews(existingLevels);
             }
 
-            List<string> directShapeFallbackTypes = new List<string>
+            List<string> skippedTypes = new List<string>
             {
                 "stairFlight",
                 "verticalPenetrationZone"
@@ -534,7 +534,7 @@ namespace brabedex.Services.Mapper
 
                     // Unlike the DirectShape path, spatial corridor and lift types are not exempt
                     // here. Without a mapping entry they are skipped.
-                    if (directShapeFallbackTypes.Contains(cubsObject.Type)
+                    if (skippedTypes.Contains(cubsObject.Type)
                         || suppressBasementOrPodium
                         || (!mappingConfigs.ContainsKey((cubsObject.Type, cubsObject.Nature))
                             && !isSteelJoistCandidate)
@@ -603,14 +603,12 @@ namespace brabedex.Services.Mapper
 
             // Candidates are searched in priority order: an exact buildingSpaceCriteria, then an
             // exact building, then any criteria-natured element whose type contains "building".
-            var candidate = siteModel.Elements
+            var criteria = siteModel.Elements
                                 .FirstOrDefault(e => string.Equals(e.Type, "buildingSpaceCriteria", StringComparison.OrdinalIgnoreCase))
                             ?? siteModel.Elements
                                 .FirstOrDefault(e => string.Equals(e.Type, "building", StringComparison.OrdinalIgnoreCase))
                             ?? siteModel.Elements
                                 .FirstOrDefault(e => e.Type?.IndexOf("building", StringComparison.OrdinalIgnoreCase) >= 0 && string.Equals(e.Nature, "criteria", StringComparison.OrdinalIgnoreCase));
-
-            var criteria = candidate;
 
             if (criteria == null)
                 return null;
@@ -656,8 +654,7 @@ namespace brabedex.Services.Mapper
             if (criteria == null)
                 return Transform.Identity;
 
-            var tx = siteModel.FindRelativeTransformForSite(criteria.Id);
-            return tx;
+            return siteModel.FindRelativeTransformForSite(criteria.Id);
         }
 
         /// <summary>
@@ -811,12 +808,10 @@ namespace brabedex.Services.Mapper
             foreach (var se in siteElements)
             {
                 var zoneType = se.DynamicFacets?["type"]?.ToString() ?? "NULL";
-                var rawPath = se.Criteria?["pathType"];        // try direct first
-                var pathTypeRaw = ToSafeString(rawPath);
+                var pathTypeRaw = ToSafeString(se.Criteria?["pathType"]);        // try direct first
                 if (string.IsNullOrWhiteSpace(pathTypeRaw))
                 {
-                    var rawPath2 = se.Criteria?.PathType;      // dynamic fallback (may not exist)
-                    pathTypeRaw = ToSafeString(rawPath2);
+                    pathTypeRaw = ToSafeString(se.Criteria?.PathType);      // dynamic fallback (may not exist)
                 }
                 var geomType = se.Geometry?.Primary?.Type.ToString() ?? "NULL";
 
@@ -942,11 +937,8 @@ namespace brabedex.Services.Mapper
 
             // A criteria object carrying a boundary polygon is treated as a planning envelope, so
             // it is ranked first among site elements.
-            bool isBoundaryCriteria = string.Equals(e.Nature, "criteria", StringComparison.OrdinalIgnoreCase)
+            return string.Equals(e.Nature, "criteria", StringComparison.OrdinalIgnoreCase)
                 && HasSiteBoundaryRectangle(e);
-            if (isBoundaryCriteria) return true;
-
-            return false;
         }
 
         internal static bool HasSiteBoundaryRectangle(CubsObject e)

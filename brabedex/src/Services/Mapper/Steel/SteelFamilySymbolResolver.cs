@@ -64,9 +64,9 @@ public static class SteelFamilySymbolResolver
 
         var familyName = isBeam ? SteelBeamFamilyName : SteelColumnFamilyName;
         var familyFileName = isBeam ? SteelBeamFamilyFileName : SteelColumnFamilyFileName;
-        var category = (BuiltInCategory)(isBeam
+        var category = isBeam
             ? BuiltInCategory.OST_StructuralFraming
-            : BuiltInCategory.OST_StructuralColumns);
+            : BuiltInCategory.OST_StructuralColumns;
 
         var existingSymbol = FindSymbol(doc, familyName, category, profile.Designation);
         if (existingSymbol != null)
@@ -95,8 +95,8 @@ public static class SteelFamilySymbolResolver
 
         // Any type of the family works as the template, because all four size parameters are
         // overwritten below.
-        var family = GetFamilySymbols(doc, familyName, category).FirstOrDefault();
-        if (family == null)
+        var templateSymbol = GetFamilySymbols(doc, familyName, category).FirstOrDefault();
+        if (templateSymbol == null)
         {
             Logger
                 .WithProperty("familyName", familyName)
@@ -111,7 +111,7 @@ public static class SteelFamilySymbolResolver
         {
             // Revit dynamic family types are size-suffixed, so duplicate the loaded
             // family type and name the native type as the CUBS section designation.
-            duplicated = family.Duplicate(profile.Designation) as FamilySymbol;
+            duplicated = templateSymbol.Duplicate(profile.Designation) as FamilySymbol;
         }
         catch (Exception ex)
         {

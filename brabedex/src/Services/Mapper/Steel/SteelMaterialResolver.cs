@@ -151,8 +151,7 @@ public static class SteelMaterialResolver
         // An unrecognised grade name becomes S355. An existing material's colour and transparency
         // are overwritten on every call, so all members sharing a grade show the style of the most
         // recently mapped object.
-        var targetGrade = NormalizeSteelGrade(grade) ?? "S355";
-        var materialName = targetGrade;
+        var materialName = NormalizeSteelGrade(grade) ?? "S355";
 
         var existing = new FilteredElementCollector(doc)
             .OfClass(typeof(Material))
