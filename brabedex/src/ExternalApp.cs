@@ -79,12 +79,12 @@ namespace brabedex
         /// With OnLoad the whole stream is read during EndInit, so the image stays usable after the
         /// stream is disposed. Freeze makes it readable from other threads.
         /// </summary>
-        private BitmapImage MybitmapImage(Assembly ExecutingAssembly, string _filepath)
+        private BitmapImage MybitmapImage(Assembly ExecutingAssembly, string _resourceName)
         {
             BitmapImage _bmi = null;
 
             using (System.IO.Stream _mystream
-                = ExecutingAssembly.GetManifestResourceStream(_filepath))
+                = ExecutingAssembly.GetManifestResourceStream(_resourceName))
             {
                 _bmi = new BitmapImage();
                 _bmi.BeginInit();
@@ -105,10 +105,10 @@ namespace brabedex
         {
             if (ExecutingAssembly == null)
                 ExecutingAssembly = Assembly.GetExecutingAssembly();
-            string[] resournames = ExecutingAssembly.GetManifestResourceNames();
+            string[] resourceNames = ExecutingAssembly.GetManifestResourceNames();
 
             string fqImageName = null;
-            foreach (string fqname in resournames)
+            foreach (string fqname in resourceNames)
             {
                 if (fqname.ToLower().EndsWith(ImageName.ToLower()))
                 {

@@ -70,13 +70,12 @@ namespace brabedex
                 MapperConfig configMap = Utils.Utils.LoadMappingConfigFileFromFolder();
 
                 // Keyed by the (Type, Nature) pair. Two config items with the same pair make
-                // ToDictionary throw, and a FromType that is not a CubsTypeConfig gives a null
-                // dereference. Both end in the catch below.
+                // ToDictionary throw, which ends in the catch below.
                 var mappingDict = configMap.MappingItems
                     .ToDictionary(i =>
                     (
-                        (i.FromType as CubsTypeConfig).Type as string,
-                        (i.FromType as CubsTypeConfig).Nature as string
+                        i.FromType.Type,
+                        i.FromType.Nature
                     )
                     );
 

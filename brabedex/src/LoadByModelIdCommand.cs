@@ -55,13 +55,12 @@ namespace brabedex
 
                 MapperConfig configMap = Utils.Utils.LoadMappingConfigFileFromFolder();
 
-                // A duplicate (Type, Nature) pair or a non-CubsTypeConfig FromType throws here and
-                // is caught below.
+                // A duplicate (Type, Nature) pair throws here and is caught below.
                 var mappingDict = configMap.MappingItems
                     .ToDictionary(i =>
                     (
-                        (i.FromType as CubsTypeConfig).Type as string,
-                        (i.FromType as CubsTypeConfig).Nature as string
+                        i.FromType.Type,
+                        i.FromType.Nature
                     )
            
                     );

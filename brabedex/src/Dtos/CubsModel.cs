@@ -263,31 +263,23 @@ namespace brabedex.Dtos
         {
             // Returns null when no element has this id, for example when a relationship points
             // into another model.
-            CubsObject.CubsObject result = Elements.FirstOrDefault(x => x.Id == id);
-
-            return result;
+            return Elements.FirstOrDefault(x => x.Id == id);
         }
 
         public List<Relationship> GetRelationshipsByTypes(List<string> relationshipTypes)
         {
             // Type names are compared exactly, so the match is case-sensitive.
-            var result = Relationships.Where(rel => relationshipTypes.Contains(rel.Type)).ToList();
-
-            return result;
+            return Relationships.Where(rel => relationshipTypes.Contains(rel.Type)).ToList();
         }
 
         public List<CubsObject.CubsObject> GetCubsObjectsByType(string type)
         {
-            var result = Elements.Where(cubsObj => cubsObj.Type == type).ToList();
-
-            return result;
+            return Elements.Where(cubsObj => cubsObj.Type == type).ToList();
         }
 
         public List<Relationship> GetRelationshipsBySourceIdAndTypes(Guid sourceId, List<string> relationshipTypes)
         {
-            var result = Relationships.Where(rel => rel.SourceId == sourceId && relationshipTypes.Contains(rel.Type)).ToList();
-
-            return result;
+            return Relationships.Where(rel => rel.SourceId == sourceId && relationshipTypes.Contains(rel.Type)).ToList();
         }
 
         /// <summary>
@@ -302,16 +294,16 @@ namespace brabedex.Dtos
             var hierarchicalRelationships = GetRelationshipsByTypes(new List<string> { "isDecomposedBy", "contains", "isInformedBy", "isDesignedBy" });
             foreach (var element in Elements)
             {
-                bool cand = true;
+                bool isUnparented = true;
                 foreach (var relationship in hierarchicalRelationships)
                 {
                     if (relationship.TargetId == element.Id)
                     {
-                        cand = false;
+                        isUnparented = false;
                         break;
                     }
                 }
-                if (cand == true)
+                if (isUnparented == true)
                 {
                     result.Add(element);
                 }
@@ -354,9 +346,9 @@ namespace brabedex.Dtos
                 }
                 else
                 {
-                    var bsc2 = GetUnparentedElements();
-                    orderedElements = bsc2;
-                    queue = new List<CubsObject.CubsObject>(bsc2);
+                    var unparentedElements = GetUnparentedElements();
+                    orderedElements = unparentedElements;
+                    queue = new List<CubsObject.CubsObject>(unparentedElements);
 
                 }
             }

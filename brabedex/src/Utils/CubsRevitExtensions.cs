@@ -25,7 +25,7 @@ namespace brabedex.Utils
             // 1 m gives about 3.2808 ft.
             if (u == "m"  || u.Contains("meter")      || u.Contains("metre"))      return value * (1.0 / 0.3048);
 
-            // Unknown → assume feet (keeps current behavior)
+            // Unknown → assume feet
             return value;
         }
 
@@ -38,7 +38,7 @@ namespace brabedex.Utils
         public static Autodesk.Revit.DB.XYZ ToXYZ(this Vector3 v, Unit cubsUnit)
             => new Autodesk.Revit.DB.XYZ(cubsUnit.ToFeet(v.X), cubsUnit.ToFeet(v.Y), cubsUnit.ToFeet(v.Z));
 
-        // (old) behavior for places that don’t care about units: identity cast
+        // For places that don’t care about units: identity cast
         public static Autodesk.Revit.DB.XYZ ToXYZRaw(this Vector3 v)
             => new Autodesk.Revit.DB.XYZ(v.X, v.Y, v.Z);
 

@@ -25,9 +25,7 @@ namespace brabedex.Utils
 
             float cosine = Vector3.Dot(a, b);
             var cross = Vector3.Cross(a, b);
-            float sine = MathF.Atan2(Vector3.Dot(cross, ax), cosine);
-
-            return sine;
+            return MathF.Atan2(Vector3.Dot(cross, ax), cosine);
         }
         
         /// <summary>

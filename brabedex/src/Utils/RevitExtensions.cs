@@ -39,20 +39,16 @@ namespace brabedex.Utils
 
         public static Category GetCategoryByName(this Document doc, string name)
         {
-            Category category = doc.GetAllCategories()
+            return doc.GetAllCategories()
                 .FirstOrDefault(x => x.Name == name);
-
-            return category;
         }
 
         public static FillPatternElement GetFillPattern(this Document doc, string name = "<Solid fill>")
         {
-            FillPatternElement result = new FilteredElementCollector(doc)
+            return new FilteredElementCollector(doc)
                 .OfClass(typeof(FillPatternElement))
                 .Cast<FillPatternElement>()
                 .FirstOrDefault(x => x.Name == name);
-
-            return result;
         }
 
         /// <summary>
@@ -87,15 +83,13 @@ namespace brabedex.Utils
                         // named by their label.
                         if (doc.GetElement(paramId) is ParameterElement paramElem)
                         {
-                            string paramName = paramElem.Name;
-                            catParamNames.Add(paramName);
+                            catParamNames.Add(paramElem.Name);
                         }
                         else
                         {
                             //ex < derived from an Element's Type >
                             BuiltInParameter bip = (BuiltInParameter)paramId.Value;
-                            string paramNameFromLabel = LabelUtils.GetLabelFor(bip);
-                            catParamNames.Add(paramNameFromLabel);
+                            catParamNames.Add(LabelUtils.GetLabelFor(bip));
                         }
                     }
                 }
@@ -172,8 +166,8 @@ namespace brabedex.Utils
         public static Dictionary<string, ForgeTypeId> GetAllBuiltInParameterGroups(this Document doc)
         {
             
-            IList<ForgeTypeId> forgTypeIdList = ParameterUtils.GetAllBuiltInGroups();
-            IList<ForgeTypeId> capturedTypeIdPList = ParameterUtils.GetAllBuiltInParameters();
+            IList<ForgeTypeId> builtInGroupIds = ParameterUtils.GetAllBuiltInGroups();
+            IList<ForgeTypeId> builtInParameterIds = ParameterUtils.GetAllBuiltInParameters();
 
             // Get all properties from GroupTypeId, which are parameter groups
             List<PropertyInfo> forgeTypeIdCategoryProperties = typeof(GroupTypeId).GetProperties().ToList();
@@ -195,12 +189,10 @@ namespace brabedex.Utils
         /// </summary>
         public static Material GetMaterial(this Document doc, string name = "Default")
         {
-            Material material = new FilteredElementCollector(doc)
+            return new FilteredElementCollector(doc)
                 .OfClass(typeof(Material))
                 .Cast<Material>()
                 .FirstOrDefault(x => x.Name == name);
-
-            return material;
         }
 
         /// <summary>
@@ -209,14 +201,11 @@ namespace brabedex.Utils
         /// </summary>
         public static Level GetLevelByName(this Document doc, string name = "Level 1")
         {
-            FilteredElementCollector levelCollector = new(doc);
-            Level level = levelCollector
+            return new FilteredElementCollector(doc)
                 .OfClass(typeof(Level))
                 .Cast<Level>()
                 .Where(l => l.Name == name)
                 .FirstOrDefault();
-
-            return level;
         }
 
         /// <summary>
@@ -225,8 +214,7 @@ namespace brabedex.Utils
         /// </summary>
         public static ViewPlan GetFloorPlanByLevel(this Document doc, Level level)
         {
-            FilteredElementCollector floorPlanCollector = new(doc);
-            ViewPlan floorPlan = floorPlanCollector
+            return new FilteredElementCollector(doc)
                 .OfClass(typeof(ViewPlan))
                 .Cast<ViewPlan>()
                 .Where(v => v.IsTemplate == false &&
@@ -234,8 +222,6 @@ namespace brabedex.Utils
                             v.GenLevel != null &&
                             v.GenLevel.Id == level.Id)
                 .FirstOrDefault();
-
-            return floorPlan;
         }
 
         /// <summary>
@@ -266,24 +252,23 @@ namespace brabedex.Utils
 
         public static List<Element> GetAllElementsOfClass(this Document doc, Type classType)
         {
-            FilteredElementCollector levelsCollector = new(doc);
-            levelsCollector.OfClass(classType);
-            return levelsCollector.ToElements().ToList();
+            FilteredElementCollector collector = new(doc);
+            collector.OfClass(classType);
+            return collector.ToElements().ToList();
         }
 
         /// <summary>
         /// Returns the first type of the requested family in collector order, or null if the
         /// document has none.
         /// </summary>
-        public static ViewFamilyType GetViewFamilyType(this Document doc, ViewFamily viewType = ViewFamily.ThreeDimensional)
+        public static ViewFamilyType GetViewFamilyType(this Document doc, ViewFamily viewFamily = ViewFamily.ThreeDimensional)
         {
             FilteredElementCollector collector = new(doc);
             IEnumerable<ViewFamilyType> viewFamilyTypes = collector.OfClass(typeof(ViewFamilyType)).Cast<ViewFamilyType>();
 
-            List<ViewFamilyType> viewFamilyTypesList = [];
             foreach (ViewFamilyType viewFamilyType in viewFamilyTypes)
             {
-                if (viewFamilyType.ViewFamily.Equals(viewType))
+                if (viewFamilyType.ViewFamily.Equals(viewFamily))
                 {
                     return viewFamilyType;
                 }

@@ -26,10 +26,9 @@ namespace brabedex.Utils
 
             // Compute weighted center
             XYZ weightedCenter = ComputeWeightedCenter(crvArr);
-            XYZ bboxCenter = ComputeBoundingBoxCenter(crvArr);
 
             // Create an extended line through both points
-            Line initialLine = Line.CreateBound(weightedCenter, bboxCenter);
+            Line initialLine = Line.CreateBound(weightedCenter, boundingBoxCenter);
             // Each end moves 100000 units (feet, Revit's internal unit) along the unit direction,
             // so the line crosses outlines up to that size.
             int farValue = 100000;
@@ -40,14 +39,14 @@ namespace brabedex.Utils
 
             // Find intersection points with the polygon boundary
             var intersections = ComputeIntersections(extendedLine, crvArr);
-            XYZ secondPole = intersections.MinBy(p => weightedCenter.DistanceTo(p));
+            XYZ firstPole = intersections.MinBy(p => weightedCenter.DistanceTo(p));
             // Removing the first pole keeps it from matching itself at distance zero in the next
             // search.
-            intersections.Remove(secondPole);
-            XYZ thirdPole = intersections.MinBy(p => secondPole.DistanceTo(p));
+            intersections.Remove(firstPole);
+            XYZ secondPole = intersections.MinBy(p => firstPole.DistanceTo(p));
 
             // Create a new line between the two poles
-            Line finalLine = Line.CreateBound(secondPole, thirdPole);
+            Line finalLine = Line.CreateBound(firstPole, secondPole);
 
             // Return the midpoint of this line
             return finalLine.Evaluate(0.5, true);
@@ -67,8 +66,7 @@ namespace brabedex.Utils
                 if (intersect == SetComparisonResult.Disjoint) continue;
                 foreach (IntersectionResult insResult in intersectionResult)
                 {
-                    XYZ intersectionPoint = insResult.XYZPoint;
-                    all_intersections.Add(intersectionPoint);
+                    all_intersections.Add(insResult.XYZPoint);
                 }
             }
             return all_intersections;
@@ -119,8 +117,7 @@ namespace brabedex.Utils
                 yMax = Math.Max(yMax, Math.Max(p1.Y, p2.Y));
             }
 
-            var center = new XYZ((xMax + xMin) / 2, (yMax + yMin) / 2, z);
-            return center;
+            return new XYZ((xMax + xMin) / 2, (yMax + yMin) / 2, z);
         }
 
         /// <summary>
@@ -148,8 +145,7 @@ namespace brabedex.Utils
 
             if (totalLength == 0) return crvArr[0].GetEndPoint(0); // Edge case: single-point polyline
 
-            var weightedCenter = weightedSum / totalLength;
-            return weightedCenter;
+            return weightedSum / totalLength;
         }
 
         private static XYZ ComputeCenter(CurveArray crvArr)
@@ -165,8 +161,7 @@ namespace brabedex.Utils
                 XYZ midpoint = curve.Evaluate(0.5, true); // Calculate midpoint between two points
                 weightedSum += midpoint;
             }
-            var center = weightedSum / crvArr.Size;
-            return center;
+            return weightedSum / crvArr.Size;
         }
 
     }

@@ -109,15 +109,15 @@ public class LogViewModel : BaseViewModel
                 {
                     if (log.Properties.ContainsKey(p.Key) && log.Properties[p.Key] != null)
                     {
-                        var formattedRows = log.Properties[p.Key];
-                        var rows = formattedRows.Split('\n');
+                        var propertyValue = log.Properties[p.Key];
+                        var rows = propertyValue.Split('\n');
                         // With a threshold of 3, a 10-line value shows its first 3 lines followed
                         // by "...10 rows". A value of exactly 3 lines is shown in full.
                         if (rows.Length > DuplicateRowThreshold)
                         {
-                            var firstThree = string.Join("\n", rows.Take(DuplicateRowThreshold));
+                            var firstRows = string.Join("\n", rows.Take(DuplicateRowThreshold));
 
-                            row.Add($"{firstThree}\n...{rows.Length} rows");
+                            row.Add($"{firstRows}\n...{rows.Length} rows");
                         }
                         else
                         {
@@ -146,15 +146,13 @@ public class LogViewModel : BaseViewModel
         var fileTarget = NLog.LogManager.Configuration?.FindTargetByName<FileTarget>("file");
         // The "file" target's path is used only as the label. Its layout is rendered with an empty
         // event, and it is null when that target is absent.
-        string? currentFilePath = fileTarget?.FileName.Render(NLog.LogEventInfo.CreateNullEvent());
-        SelectedFilePath = currentFilePath;
+        SelectedFilePath = fileTarget?.FileName.Render(NLog.LogEventInfo.CreateNullEvent());
         var logTarget = NLog.LogManager.Configuration.FindTargetByName<MemoryTarget>("podium");
         // Entries come from the "podium" memory target, each one a JSON string deserialized into a
         // LogEvent.
-        var logs = logTarget.Logs
+        AllLogs = logTarget.Logs
                             .Select(l => JsonConvert.DeserializeObject<LogEvent>(l))
                             .ToList();
-        AllLogs = logs;
         Load(AllLogs);
     }
 
@@ -164,17 +162,16 @@ public class LogViewModel : BaseViewModel
         openFileDialog.Title = "Select a file";
         openFileDialog.Filter = "All files (*.*)|*.*";
         openFileDialog.Multiselect = false;
-        var podiumaddinfolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+        var appDataFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
         var logsFolder = "Autodesk\\Revit\\Addins\\" + Constants.REVIT_VERSION + "\\Podium\\Logs";
-        openFileDialog.InitialDirectory = Path.Combine(podiumaddinfolder, logsFolder);
+        openFileDialog.InitialDirectory = Path.Combine(appDataFolder, logsFolder);
         openFileDialog.RestoreDirectory = true;
 
         // Cancelling the dialog leaves the current table unchanged.
         if (openFileDialog.ShowDialog() == true)
         {
             SelectedFilePath = openFileDialog.FileName;
-            var logs = LoggerUtils.LoadLogFile(SelectedFilePath);
-            AllLogs = logs;
+            AllLogs = LoggerUtils.LoadLogFile(SelectedFilePath);
             Load(AllLogs);
         }
     }

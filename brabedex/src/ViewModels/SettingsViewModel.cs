@@ -194,11 +194,10 @@ namespace brabedex.ViewModels
         }
         private void LoadSettings()
         {
-            MapperConfig appConfig = Utils.Utils.LoadMappingConfigFileFromFolder();
+            MapperConfig mapperConfig = Utils.Utils.LoadMappingConfigFileFromFolder();
             // Mappings are listed in descending order of Revit category. The selection set here
             // raises no prompt, since nothing was selected before.
-            var items = new ObservableCollection<MapItemVM>([.. appConfig.MappingItems.Select(x => new MapItemVM(x)).OrderByDescending(i => i.ToType.RevitCategory)]);
-            MappingItems = items;
+            MappingItems = new ObservableCollection<MapItemVM>([.. mapperConfig.MappingItems.Select(x => new MapItemVM(x)).OrderByDescending(i => i.ToType.RevitCategory)]);
             SelectedMapping = MappingItems.FirstOrDefault();
         }
 
@@ -206,9 +205,7 @@ namespace brabedex.ViewModels
         {
             // Keys come from the stored models, so they reflect the last load or save, not unsaved
             // edits. Two mappings with the same type and nature make ToDictionary throw.
-            Dictionary<(string type, string nature), MapItem> configs = MappingItems.Select(i => i.Model).ToDictionary(i => ((i.FromType as CubsTypeConfig).Type, (i.FromType as CubsTypeConfig).Nature));
-
-            return configs;
+            return MappingItems.Select(i => i.Model).ToDictionary(i => (i.FromType.Type, i.FromType.Nature));
         }
     }
 }

@@ -27,9 +27,8 @@ namespace brabedex.ViewModels.Mapper
         public MapItemVM(MapItem mapItem)
         {
             Model = mapItem;
-            // Hard casts, so a model holding another config type throws InvalidCastException here.
-            FromType = new CubsTypeConfigVM((CubsTypeConfig)mapItem.FromType);
-            ToType = new RevitTypeConfigVM((RevitTypeConfig)mapItem.ToType);
+            FromType = new CubsTypeConfigVM(mapItem.FromType);
+            ToType = new RevitTypeConfigVM(mapItem.ToType);
             IEnumerable<PropertyMapVM> propertyVMs = mapItem.Properties.Select(p => new PropertyMapVM(p));
             Properties = new ObservableCollection<PropertyMapVM>(propertyVMs);
             AcceptChanges();

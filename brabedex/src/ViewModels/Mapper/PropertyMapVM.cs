@@ -23,9 +23,8 @@ namespace brabedex.ViewModels.Mapper
         {            
             Model = model;
             OverrideFromProperty = model.OverrideFromProperty;
-            // Hard casts, so a model with other config types throws InvalidCastException.
-            FromProperty = new CubsPropertyConfigVM((CubsPropertyConfig)model.FromProperty);
-            ToProperty = new RevitPropertyConfigVM((RevitPropertyConfig)model.ToProperty);
+            FromProperty = new CubsPropertyConfigVM(model.FromProperty);
+            ToProperty = new RevitPropertyConfigVM(model.ToProperty);
             AcceptChanges();
         }
 

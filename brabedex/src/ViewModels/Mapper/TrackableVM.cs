@@ -89,8 +89,7 @@ namespace brabedex.ViewModels.Mapper
                 if (itemType != null)
                 {
                     var listType = typeof(List<>).MakeGenericType(itemType);
-                    var clone = Activator.CreateInstance(listType, enumerable) as IList;
-                    return clone;
+                    return Activator.CreateInstance(listType, enumerable);
                 }
             }
 

@@ -24,8 +24,7 @@ namespace brabedex.Models.CubsModel.CubsObject.Geometry.Converters
             if (tok.Type.ToString() == "Array")
             {
                 // The array is turned back into JSON text and handed to Polyline.FromJson.
-                var result = Polyline.FromJson(tok.ToString());
-                return result;
+                return Polyline.FromJson(tok.ToString());
             }
             // An object, null or scalar in place of the array ends up here.
             throw new System.Exception("Cannot marshal type Polyline");
