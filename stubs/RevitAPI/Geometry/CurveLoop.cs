@@ -1,6 +1,6 @@
 // Stand-in for Revit's API (CurveLoop, CurveArray), written from the add-in's callers. A loop
-// takes only curves that start where the previous one ends. CurveArray enumerates Curve (the real
-// one gives object), so `foreach (var c in outline)` binds c.GetEndPoint and CurveLoop.Append.
+// takes only curves that start where the previous one ends. CurveArray enumerates object, as the
+// real one does.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -81,7 +81,7 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class CurveArray : IEnumerable<Curve>
+    public class CurveArray : IEnumerable
     {
         private readonly List<Curve> _curves = new List<Curve>();
 
@@ -91,8 +91,6 @@ namespace Autodesk.Revit.DB
 
         public Curve this[int index] => _curves[index];
 
-        public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public IEnumerator GetEnumerator() => _curves.GetEnumerator();
     }
 }

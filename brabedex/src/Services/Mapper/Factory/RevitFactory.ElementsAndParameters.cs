@@ -507,7 +507,7 @@ namespace brabedex.Services.Mapper.Factory
                 var curveLoop = new CurveLoop();
                 // Append throws on curves that are not contiguous. The outer catch turns that into
                 // a logged null.
-                foreach (var c in spatial.Outline)
+                foreach (Curve c in spatial.Outline)
                     curveLoop.Append(c);
 
                 // Basements extrude downward from their outline. All other spatial volumes extrude

@@ -577,7 +577,7 @@ namespace brabedex.Services.Mapper.Factory
 
             // Outline viene de UVCoordinates proyectadas a Z=0 en CreateRevitSpatialGeometry
             var footprint = new List<XYZ>();
-            foreach (var c in spatial.Outline)
+            foreach (Curve c in spatial.Outline)
             {
                 var p = c.GetEndPoint(0);
                 // Consecutive points closer than 1e-6 are merged and Z is flattened to 0, so the
